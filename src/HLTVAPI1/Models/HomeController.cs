@@ -1,0 +1,49 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using Microsoft.AspNetCore.Mvc;
+
+namespace HLTVAPI1.Models
+{
+    /// <summary>
+    /// Holds the shared page download helper used by the controllers.
+    /// </summary>
+    public class HomeController
+    {
+        /// <summary>
+        /// Returns the whole response body as a string, or null on any failure, so every caller
+        /// receives null instead of an exception.
+        /// </summary>
+        public static string GetHTML(string uri)
+        {
+            try
+            {
+
+                var request = (HttpWebRequest)WebRequest.Create(uri); //Создаем запрос
+                var response = (HttpWebResponse)request.GetResponse(); //Получаем ответ
+                var stream = response.GetResponseStream(); //Создаем временный буффер
+                var buf = new Byte[16384]; // Создаем буфер для считывания
+                int count = 0;
+                var sb = new StringBuilder();
+                do
+                {
+                    count = stream.Read(buf, 0, buf.Length);
+                    if (count != 0)
+                    {
+                        // Each chunk is decoded on its own with the platform default encoding
+                        // before it is appended.
+                        sb.Append(Encoding.Default.GetString(buf, 0, count));
+                    }
+                } while (count > 0);
+
+                return sb.ToString(); // Возвращаем результат запроса в строке выходных данных
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+    }
+}
