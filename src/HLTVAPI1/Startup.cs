@@ -22,8 +22,10 @@ namespace HLTVAPI1
         // This method gets called by the runtime. Use this method to add services to the container.
         public void ConfigureServices(IServiceCollection services)
         {
-            // Compatibility version 2.1 keeps MVC behaviour fixed at the 2.1 defaults.
-            services.AddMvc().SetCompatibilityVersion(CompatibilityVersion.Version_2_1);
+            // Compatibility version 2.1 keeps MVC behaviour fixed at the 2.1 defaults: UseMvc's
+            // routing, and JSON answers that carry the models' public readonly fields.
+            services.AddMvc(options => options.EnableEndpointRouting = false).SetCompatibilityVersion(CompatibilityVersion.Version_2_1)
+                .AddJsonOptions(options => options.JsonSerializerOptions.IncludeFields = true);
         }
 
         // This method gets called by the runtime. Use this method to configure the HTTP request pipeline.

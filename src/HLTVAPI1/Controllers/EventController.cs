@@ -26,8 +26,9 @@ namespace HLTVAPI1.Controllers
             document.LoadHtml(source);
             var rootNode = document.DocumentNode.SelectSingleNode("//div[@class='ongoing-event-holder']");
             // SelectSingleNode and SelectNodes return null when nothing matches, so these chained
-            // calls require the ongoing-events block and its links to be present.
-            var eventsIDs = rootNode.SelectNodes(".//a[@class='a-reset ongoing-event']").Select(x => x.Attributes["href"].Value);
+            // calls require the ongoing-events block and its links to be present. The leading "/"
+            // of each href is dropped, as ParseEvent takes "events/{id}/slug".
+            var eventsIDs = rootNode.SelectNodes(".//a[@class='a-reset ongoing-event']").Select(x => x.Attributes["href"].Value.TrimStart('/'));
             var answer = new List<HLTVAPI1.Models.Event>() { };
 
             foreach (var id in eventsIDs)

@@ -201,12 +201,12 @@ namespace HLTVAPI1.Controllers
             int[] teamIds = new int[2];
             if (teamsBoxDiv != null)
             {
-                // A team without a profile link has no href, so the id falls back to -1 rather
-                // than failing the whole match.
+                // The href "/team/{id}/{name}" holds the id at index 2. A team without a profile
+                // link has no href, so the id falls back to -1 rather than failing the whole match.
                 try
                 {
                     teamIds[0] = Convert.ToInt32(teamsBoxDiv.SelectSingleNode(".//div[@class='team1-gradient']").SelectSingleNode(".//a")
-                        .Attributes["href"].Value.Split('/')[1]);
+                        .Attributes["href"].Value.Split('/')[2]);
                 }
                 catch (Exception ex)
                 {
@@ -215,7 +215,7 @@ namespace HLTVAPI1.Controllers
                 try
                 {
                     teamIds[1] = Convert.ToInt32(teamsBoxDiv.SelectSingleNode(".//div[@class='team2-gradient']").SelectSingleNode(".//a")
-                        .Attributes["href"].Value.Split('/')[1]);
+                        .Attributes["href"].Value.Split('/')[2]);
                 }
                 catch (Exception ex)
                 {
@@ -259,21 +259,19 @@ namespace HLTVAPI1.Controllers
                 HtmlNodeCollection teamScores = teamsBoxDiv.SelectNodes(".//team");
 
                 // Team 0 is the winner when its score block carries the 'won' class. Otherwise
-                // team 1 is taken as the winner.
+                // team 1 is taken as the winner. The other team's score block carries 'lost'.
                 if (teamScores[0].SelectSingleNode(".//div[@class='won']") != null)
                 {
                     winningTeam = teams[0];
                     string team1Score = teamScores[0].SelectSingleNode(".//div[@class='won']").InnerText;
-                    string team2Score = teamScores[1].SelectSingleNode(".//div[@class='won']").InnerText;
-                    // In both branches both reads use the 'won' selector, so when the other team's
-                    // block lacks that class, SelectSingleNode returns null and this throws.
+                    string team2Score = teamScores[1].SelectSingleNode(".//div[@class='lost']").InnerText;
                     allMapScore = team1Score + "-" + team2Score;
                 }
                 else
                 {
                     winningTeam = teams[1];
                     string team1Score = teamScores[1].SelectSingleNode(".//div[@class='won']").InnerText;
-                    string team2Score = teamScores[0].SelectSingleNode(".//div[@class='won']").InnerText;
+                    string team2Score = teamScores[0].SelectSingleNode(".//div[@class='lost']").InnerText;
                     allMapScore = team1Score + "-" + team2Score;
                 }
 
@@ -337,7 +335,7 @@ namespace HLTVAPI1.Controllers
             HtmlNode headToHeadBox = doc.DocumentNode.SelectSingleNode("//div[contains(@class, 'head-to-head')]");
             HtmlNodeCollection w_l_layouts = headToHeadBox.SelectNodes(".//div[contains(@class, 'flexbox-column flexbox-center grow')]");
             // The three head-to-head columns are read in a fixed order: team 1 wins, draws, then
-            // team 2 wins.
+            // team 2 wins. The draws column fills HeadToHead.Overtimes.
             int team1Wins = Convert.ToInt32(w_l_layouts[0].SelectSingleNode(".//div[@class='bold']").InnerText);
             int draws = Convert.ToInt32(w_l_layouts[1].SelectSingleNode(".//div[@class='bold']").InnerText);
             int team2Wins = Convert.ToInt32(w_l_layouts[2].SelectSingleNode(".//div[@class='bold']").InnerText);
@@ -376,7 +374,7 @@ namespace HLTVAPI1.Controllers
                     previousMatches.Add(new HeadToHeadMatch(date, winningTeamName, eventName, map, mapScoreFull));
                 }
             }
-            HeadToHead headToHeadData = new HeadToHead(team1Wins, draws, team2Wins, previousMatches.ToArray());
+            HeadToHead headToHeadData = new HeadToHead(team1Wins, team2Wins, draws, previousMatches.ToArray());
 
             Match returnMatch =
                 new Match(teams[0], teams[1], teamIds[0], teamIds[1], teamLogoUrls[0], teamLogoUrls[1], id, matchStatus,

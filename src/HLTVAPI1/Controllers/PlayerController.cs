@@ -99,6 +99,7 @@ namespace HLTVAPI1.Controllers
         /// <returns>Object stats</returns>
         [Route("api/Player/GetStats/{id:int}")]
         [HttpGet]
+        [QueryOverload]
         public PlayerStats GetStats(int id, string startDate, string endDate, string matchFilter, string rankingFilter, string mapFilter)
         {
             if (id < 0) return null;
@@ -141,6 +142,7 @@ namespace HLTVAPI1.Controllers
         /// <returns>Object player ranking</returns>
         [Route("api/Player/GetPlayerRanking/{id:int}")]
         [HttpGet]
+        [QueryOverload]
         public PlayerRanking GetPlayerRanking(int id, string startDate, string endDate, string matchFilter, string rankingFilter, string mapFilter)
         {
             if (id < 0) return null;

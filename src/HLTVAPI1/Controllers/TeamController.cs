@@ -5,6 +5,7 @@ using System.Text.RegularExpressions;
 using HtmlAgilityPack;
 using Microsoft.AspNetCore.Mvc;
 using HLTVAPI1.Models;
+using Match = System.Text.RegularExpressions.Match;
 
 namespace HLTVAPI1.Controllers
 {
@@ -30,6 +31,7 @@ namespace HLTVAPI1.Controllers
 
         [Route("api/Team/{id:int}")]
         [HttpGet]
+        [QueryOverload]
         public Team Get(int id, string nameLink) 
         {
             string html = $"https://www.hltv.org/team/{id}/{nameLink}";
@@ -312,7 +314,7 @@ namespace HLTVAPI1.Controllers
                 // makes the index throw.
                 char status = Regex.Match(match, pattern).Groups[2].ToString().ToCharArray()[0];
 
-                recentResults[i] = new RecentResult(time, oponnent, phase, map, result, status);
+                recentResults[i] = new RecentResult(time, phase, oponnent, map, result, status);
             }
 
             return recentResults;

@@ -14,12 +14,16 @@ namespace HLTVAPI1.Models
     {
         /// <summary>
         /// Returns the whole response body as a string, or null on any failure, so every caller
-        /// receives null instead of an exception.
+        /// receives null instead of an exception. When the environment variable SITE_URL is set,
+        /// it takes the place of the scheme and host at the start of the URL.
         /// </summary>
         public static string GetHTML(string uri)
         {
             try
             {
+                var site = Environment.GetEnvironmentVariable("SITE_URL");
+                if (!string.IsNullOrEmpty(site))
+                    uri = site.TrimEnd('/') + uri.Substring(new Uri(uri).GetLeftPart(UriPartial.Authority).Length);
 
                 var request = (HttpWebRequest)WebRequest.Create(uri); //Создаем запрос
                 var response = (HttpWebResponse)request.GetResponse(); //Получаем ответ
