@@ -171,10 +171,10 @@ namespace HLTVAPI1.StatsSite
             var s = m.Stats;
             string row(string name, FormattableString values) => $"<div class=\"match-info-row\"><div class=\"right\">{Invariant(values)}</div><div class=\"bold\">{name}</div></div>";
             string table(int teamId) => $"<table class=\"stats-table\">\n<thead><tr><th class=\"st-player\">{world.FindTeam(teamId).Name}</th></tr></thead>\n<tbody>\n"
-                + Lines(s.Players.Where(x => world.FindPlayer(x.PlayerId).TeamId == teamId), x =>
-                    $"<tr><td class=\"st-player\"><a href=\"/stats/players/{x.PlayerId}/{world.FindPlayer(x.PlayerId).Nick}\">{world.FindPlayer(x.PlayerId).Nick}</a></td>"
-                    + Invariant($"<td class=\"st-kills\">{x.Kills} ({x.Headshots})</td><td class=\"st-assists\">{x.Assists} ({x.FlashAssists})</td><td class=\"st-deaths\">{x.Deaths}</td>")
-                    + Invariant($"<td class=\"st-kdratio\">{x.Kast:0.0}%</td><td class=\"st-adr\">{x.Adr:0.0}</td><td class=\"st-fkdiff\">{Signed(x.FkDiff)}</td><td class=\"st-rating\">{x.Rating:0.00}</td></tr>"))
+                + Lines(s.Players.Select(x => (x, player: world.FindPlayer(x.PlayerId))).Where(r => r.player.TeamId == teamId), r =>
+                    $"<tr><td class=\"st-player\"><a href=\"/stats/players/{r.player.Id}/{r.player.Nick}\">{r.player.Nick}</a></td>"
+                    + Invariant($"<td class=\"st-kills\">{r.x.Kills} ({r.x.Headshots})</td><td class=\"st-assists\">{r.x.Assists} ({r.x.FlashAssists})</td><td class=\"st-deaths\">{r.x.Deaths}</td>")
+                    + Invariant($"<td class=\"st-kdratio\">{r.x.Kast:0.0}%</td><td class=\"st-adr\">{r.x.Adr:0.0}</td><td class=\"st-fkdiff\">{Signed(r.x.FkDiff)}</td><td class=\"st-rating\">{r.x.Rating:0.00}</td></tr>"))
                 + "\n</tbody>\n</table>";
             return Page($"<div class=\"match-info-box-con\">\n{row("Team rating", $"{s.RatingA:0.00}:{s.RatingB:0.00}")}\n{row("First kills", $"{s.FirstKillsA}:{s.FirstKillsB}")}\n{row("Clutches won", $"{s.ClutchesA}:{s.ClutchesB}")}\n</div>\n"
                 + $"{table(m.TeamA)}\n{table(m.TeamB)}");
