@@ -47,6 +47,9 @@ namespace HLTVAPI1
             // Redirection runs before MVC, so plain HTTP requests are redirected before any
             // controller is reached.
             app.UseHttpsRedirection();
+            // The site writes numbers, money and month names as en-US does, so every request is
+            // parsed under that culture, whatever the server's own.
+            app.UseRequestLocalization("en-US");
             app.UseMvc();
         }
     }

@@ -86,7 +86,7 @@ namespace HLTVAPI1.StatsSite
                 return null;
             var team = world.FindTeam(p.TeamId);
             var social = new[] { p.Twitch, p.Twitter, p.Facebook }.Where(x => x != null);
-            return Page($"<div class=\"playerRealname\"><img class=\"flag\" src=\"/img/flags/{World.Slug(p.Country)}.gif\" title=\"{p.Country}\"> {p.FirstName} {p.LastName}</div>\n"
+            return Page($"<div class=\"playerRealname\"><img class=\"flag\" src=\"/img/flags/{World.Slug(p.Country)}.gif\" title=\"{p.Country}\"> {(p.FirstName + " " + p.LastName).Trim()}</div>\n"
                 + $"<div class=\"playerTeam\"><span class=\"listLeft\">Current team</span><a href=\"/team/{team.Id}/{World.Slug(team.Name)}\"> {team.Name}</a></div>\n"
                 + $"<div class=\"playerAge\"><span class=\"listLeft\">Age</span><span class=\"listRight\">{p.Age} years</span></div>\n"
                 + $"<div class=\"playerSocial\">{string.Concat(social.Select(x => $"<a href=\"{x}\" target=\"_blank\"></a>"))}</div>");
@@ -151,7 +151,7 @@ namespace HLTVAPI1.StatsSite
                     + (x.ScoreA == null ? "" : $"<div class=\"results\"><div class=\"results-team-score\">{x.ScoreA}</div><div class=\"results-team-score\">{x.ScoreB}</div></div>") + "</div>")
                 + $"\n</div>\n<div class=\"standard-box veto-box\"><div class=\"padding\">Best of {m.Maps.Length}</div></div>\n"
                 + string.Concat(Enumerable.Repeat("<div class=\"standard-box veto-box\"></div>\n", 3))
-                + $"<div class=\"standard-box veto-box\"><div class=\"padding\">{m.Veto}</div></div>\n"
+                + (m.Veto == null ? "" : $"<div class=\"standard-box veto-box\"><div class=\"padding\">{m.Veto}</div></div>\n")
                 + (m.Stats == null ? "" : $"<div class=\"small-padding stats-detailed-stats\"><a href=\"/stats/matches/{m.Id}/{world.MatchSlug(m)}\">Detailed stats</a></div>\n")
                 + (m.Streams.Length == 0 ? "" : $"<div class=\"streams\">\n{Lines(m.Streams, x => $"<div class=\"stream-box\"><div class=\"stream-box-embed\" data-stream-embed=\"{x}\"></div></div>")}\n</div>\n")
                 + $"<div class=\"lineups\">\n{Lines(teams, t => $"<div class=\"players\">{string.Concat(world.Lineup(t.Id).Select(x => $"<div class=\"text-ellipsis\">{x.Nick}</div>"))}</div>")}\n</div>\n"
@@ -195,7 +195,7 @@ namespace HLTVAPI1.StatsSite
                 return null;
             var lineup = world.Lineup(id);
             return Page($"<div class=\"profile-team-name text-ellipsis\">{t.Name}</div>\n<div class=\"team-country text-ellipsis\"><img class=\"flag\" src=\"/img/flags/{World.Slug(t.Country)}.gif\"> {t.Country}</div>\n"
-                + $"<div class=\"profile-team-stat\"><b>World ranking</b><span class=\"right\"><a href=\"/ranking/teams\">#{t.WorldRanking}</a></span></div>\n"
+                + (t.WorldRanking == null ? "" : $"<div class=\"profile-team-stat\"><b>World ranking</b><span class=\"right\"><a href=\"/ranking/teams\">#{t.WorldRanking}</a></span></div>\n")
                 + $"<div class=\"profile-team-stat\"><b>Weeks in top30 for core</b><span class=\"right\">{t.WeeksInTop30}</span></div>\n"
                 + Invariant($"<div class=\"profile-team-stat\"><b>Average player age</b><span class=\"right\">{lineup.Average(x => x.Age):0.0}</span></div>\n")
                 + (t.Twitter == null ? "" : $"<a href=\"https://twitter.com/{t.Twitter}\" class=\"twitter\"></a>\n")
@@ -254,7 +254,7 @@ namespace HLTVAPI1.StatsSite
             {
                 var t = world.FindTeam(x.TeamId);
                 return $"<div class=\"ranked-team standard-box\">\n<div class=\"ranking-header\"><span class=\"position\">#{t.WorldRanking}</span><div class=\"teamLine sectionTeamPlayers \"><span class=\"name\">{t.Name}</span><span class=\"points\">({x.Points} points)</span></div>"
-                    + $"<div class=\"change {(x.Change > 0 ? "positive" : x.Change < 0 ? "negative" : "neutral")}\">{Signed(x.Change)}</div></div>\n"
+                    + $"<div class=\"change {(x.Change > 0 ? "positive" : x.Change < 0 ? "negative" : "neutral")}\">{(x.Change == 0 ? "-" : Signed(x.Change))}</div></div>\n"
                     + $"<div class=\"lineup-con\">{string.Concat(world.Lineup(t.Id).Select(p => $"<div class=\"nick\">{p.Nick}</div>"))}</div>\n</div>";
             }) + "\n</div>");
         }

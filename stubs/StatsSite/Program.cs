@@ -4,7 +4,8 @@
 // selectors and regular expressions read; it serves no stored pages. Ids are looked up and slugs
 // are taken as they come; offset= pages the events archive and the results, and event= selects
 // that event's player rows. The other filter parameters (startDate, endDate, matchType, maps,
-// rankingFilter) are accepted and not applied.
+// rankingFilter) are accepted and not applied; on a player's stats pages startDate and endDate
+// must be dates, else the page answers 400, as for any parameter that doesn't bind.
 // Start: dotnet run --project stubs/StatsSite -- --urls http://127.0.0.1:5001
 using System;
 using System.IO;
@@ -40,8 +41,8 @@ namespace HLTVAPI1.StatsSite
             app.MapGet("/events/{id:int}/{slug}", (int id) => Html(pages.Event(id)));
             app.MapGet("/stats/players", (int? @event) => Html(pages.PlayerRatings(@event)));
             app.MapGet("/player/{id:int}/{nick}", (int id) => Html(pages.Player(id)));
-            app.MapGet("/stats/players/{id:int}/{nick}", (int id) => Html(pages.PlayerSummary(id)));
-            app.MapGet("/stats/players/individual/{id:int}/{nick}", (int id) => Html(pages.PlayerIndividual(id)));
+            app.MapGet("/stats/players/{id:int}/{nick}", (int id, DateTime? startDate, DateTime? endDate) => Html(pages.PlayerSummary(id)));
+            app.MapGet("/stats/players/individual/{id:int}/{nick}", (int id, DateTime? startDate, DateTime? endDate) => Html(pages.PlayerIndividual(id)));
             app.MapGet("/matches", () => Html(pages.Matches()));
             app.MapGet("/results", (int? offset) => Html(pages.Results(offset ?? 0)));
             app.MapGet("/matches/{id:int}/{slug}", (int id) => Html(pages.Match(id)));

@@ -22,7 +22,8 @@ namespace HLTVAPI1.StatsSite
         public string MatchSlug(Match match) => Slug(FindTeam(match.TeamA).Name) + "-vs-" + Slug(FindTeam(match.TeamB).Name);
     }
 
-    public record Team(int Id, string Name, string Country, int WorldRanking, int WeeksInTop30, string Twitter, string Facebook,
+    /// <summary>A team without a WorldRanking is unranked: its profile shows none.</summary>
+    public record Team(int Id, string Name, string Country, int? WorldRanking, int WeeksInTop30, string Twitter, string Facebook,
         string[] Trophies, TeamTotals Totals, MapRecord[] Maps);
 
     public record TeamTotals(int MapsPlayed, int Wins, int Draws, int Losses, int Kills, int Deaths, int RoundsPlayed);
@@ -41,7 +42,8 @@ namespace HLTVAPI1.StatsSite
 
     public record EventRow(int PlayerId, int Maps, int Kills, int Deaths, double Rating);
 
-    /// <summary>Status is "Over", "Live" or "Upcoming"; a finished match has a score on every map.</summary>
+    /// <summary>Status is "Over", "Live" or "Upcoming"; a finished match has a score on every map. A match with
+    /// no veto yet has one veto box fewer.</summary>
     public record Match(int Id, int TeamA, int TeamB, int EventId, DateTime Date, string Status, MapResult[] Maps, string Veto,
         string[] Streams, MapResult[] HeadToHead, MatchStats Stats);
 

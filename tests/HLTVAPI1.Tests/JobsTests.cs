@@ -69,6 +69,7 @@ namespace HLTVAPI1.Tests
             Assert.Equal(2, matches[0].GetProperty("streams").GetArrayLength());
             Assert.Equal("Upcoming", matches[1].GetProperty("status").GetString());
             Assert.Equal("BO1", matches[2].GetProperty("format").GetString());
+            Assert.Equal("", matches[2].GetProperty("veto").GetString());
         }
 
         [Fact]
@@ -107,6 +108,7 @@ namespace HLTVAPI1.Tests
             Assert.Equal(20, players.GetArrayLength());
             Assert.Equal("kite", players[0].GetProperty("name").GetString());
             Assert.Equal(20, players.EnumerateArray().Select(x => x.GetProperty("id").GetInt32()).Distinct().Count());
+            Assert.Equal("Ferreira Lima", players.EnumerateArray().Single(x => x.GetProperty("id").GetInt32() == 11016).GetProperty("lastName").GetString());
         }
 
         [Fact]
@@ -124,6 +126,7 @@ namespace HLTVAPI1.Tests
             player = await site.Get("api/Player/GetByName/Glint");
             Assert.Equal(11012, player.GetProperty("id").GetInt32());
             Assert.Equal("Polar Lights", player.GetProperty("team").GetString());
+            Assert.Equal("", player.GetProperty("lastName").GetString());
         }
 
         [Fact]
@@ -172,6 +175,8 @@ namespace HLTVAPI1.Tests
             team = await site.Get("api/Team/8135?nameLink=Polar%20Lights");
             Assert.Equal("Polar Lights", team.GetProperty("name").GetString());
             Assert.Equal(14, team.GetProperty("ranking").GetInt32());
+
+            Assert.Equal(0, (await site.Get("api/Team/9042")).GetProperty("ranking").GetInt32());
         }
 
         [Fact]
@@ -194,6 +199,7 @@ namespace HLTVAPI1.Tests
             Assert.Equal(2, ranking.GetProperty("place").GetInt32());
             Assert.Equal(845, ranking.GetProperty("points").GetInt32());
             Assert.Equal(2, ranking.GetProperty("change").GetInt32());
+            Assert.Equal(0, (await site.Get("api/team/GetRanking/6651")).GetProperty("change").GetInt32());
         }
     }
 }

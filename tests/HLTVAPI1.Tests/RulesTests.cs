@@ -23,6 +23,7 @@ namespace HLTVAPI1.Tests
         [InlineData("api/Player/GetStats/11002?startDate=2026-01&endDate=2026-12-01&matchFilter=All&rankingFilter=All&mapFilter=All")]
         [InlineData("api/Player/GetByName/nobody")]
         [InlineData("api/Event/9999999")]
+        [InlineData("api/Event/1")]
         public async Task RejectedRequestsAnswerNoContent(string path)
         {
             Assert.Equal(HttpStatusCode.NoContent, await site.Status(path));
@@ -70,6 +71,7 @@ namespace HLTVAPI1.Tests
             var ranking = await site.Get("api/team/GetRanking/8135");
             Assert.Equal(14, ranking.GetProperty("place").GetInt32());
             Assert.Equal(0, ranking.GetProperty("points").GetInt32());
+            Assert.Equal(0, (await site.Get("api/team/GetRanking/9042")).GetProperty("place").GetInt32());
         }
     }
 }

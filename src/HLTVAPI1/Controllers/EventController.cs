@@ -111,9 +111,10 @@ namespace HLTVAPI1.Controllers
             var i = 0;
             // Paging goes on while the id is missing and the first id on the page plus 300 is
             // still above the target. For example, with a first id of 5000 and a target of 4800,
-            // 5300 is greater than 4800, so another page is fetched.
+            // 5300 is greater than 4800, so another page is fetched. A page past the end of the
+            // archive has no event link, which ends the search.
             while ((t = Regex.Match(source, pattern)).Value == string.Empty
-                && int.Parse(Regex.Match(source, anotherPattern).Groups[1].ToString()) + 300 > id)
+                && int.TryParse(Regex.Match(source, anotherPattern).Groups[1].ToString(), out var firstId) && firstId + 300 > id)
             {
                 // The archive shows 50 events per page, so the offset steps by 50.
                 offset += 50;

@@ -57,9 +57,8 @@ namespace HLTVAPI1.Controllers
             matchIds = new List<int>();
             matchLinks = new List<string>();
 
-            // Unlike the live list, this has no null check, so a page without any upcoming-match
-            // node throws here.
-            for (int i = 0; i < upcomingMatchNodes.Count; i++)
+            // As in the live list, a page without any upcoming-match node adds none.
+            for (int i = 0; upcomingMatchNodes != null && i < upcomingMatchNodes.Count; i++)
             {
                 HtmlNode matchDiv = upcomingMatchNodes[i];
                 HtmlNodeCollection currentMatchTeams = matchDiv.SelectNodes(".//div[@class='line-align']");
@@ -292,9 +291,8 @@ namespace HLTVAPI1.Controllers
             if (matchStatus == MatchStatus.Over || matchStatus == MatchStatus.Upcoming)
             {
                 HtmlNodeCollection vetoProcessBoxes = doc.DocumentNode.SelectNodes("//div[contains(@class, 'standard-box veto-box')]");
-                // The guard allows three or four veto boxes, but index 4 needs at least five, so
-                // ElementAt throws in that case.
-                if (vetoProcessBoxes.Count > 2)
+                // The veto is read from the fifth box, so a page with fewer boxes leaves it empty.
+                if (vetoProcessBoxes.Count > 4)
                 {
                     
                     playedMaps = vetoProcessBoxes.ElementAt(4).InnerText;
@@ -341,10 +339,9 @@ namespace HLTVAPI1.Controllers
             int team2Wins = Convert.ToInt32(w_l_layouts[2].SelectSingleNode(".//div[@class='bold']").InnerText);
             
             HtmlNode headToHeadMatchBox = doc.DocumentNode.SelectSingleNode("//div[contains(@class, 'head-to-head-listing')]");
-            // This XPath starts with "//", so it searches the whole document and not only
-            // headToHeadMatchBox. The class text must match exactly, including its two trailing
-            // spaces.
-            HtmlNodeCollection headToHeadMatches = headToHeadMatchBox.SelectNodes("//tr[contains(@class, 'row nowrap  ')]");
+            // The XPath searches only headToHeadMatchBox. The class text must match exactly,
+            // including its two trailing spaces.
+            HtmlNodeCollection headToHeadMatches = headToHeadMatchBox.SelectNodes(".//tr[contains(@class, 'row nowrap  ')]");
             List<HeadToHeadMatch> previousMatches = new List<HeadToHeadMatch>();
             if (headToHeadMatches != null)
             {
@@ -404,8 +401,8 @@ namespace HLTVAPI1.Controllers
             // The loop keeps fetching older result pages while the first match id on the current
             // page is more than 100 above the requested id; ids on the results page are assumed to
             // fall as the offset grows. If the id is never found, the loop stops once the page's
-            // first id drops to id + 100 or below.
-            while (!matchFound && Convert.ToInt32(System.Text.RegularExpressions.Regex.Match(html, otherRegex).Groups[1].ToString()) > id + 100)
+            // first id drops to id + 100 or below, or at a page past the end with no match link.
+            while (!matchFound && int.TryParse(System.Text.RegularExpressions.Regex.Match(html, otherRegex).Groups[1].ToString(), out int firstId) && firstId > id + 100)
             {
                 //inc offset by 100
                 offset += 100;

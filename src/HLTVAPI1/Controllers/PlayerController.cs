@@ -105,9 +105,9 @@ namespace HLTVAPI1.Controllers
             if (id < 0) return null;
             string html = HomeController.GetHTML("https://www.hltv.org/stats/players");
             string regex = @"<td class=\""playerCol \"">(.*?)<a href=\""/stats/players/" + id + @"/(.*?)\""";
-            // Unlike Get(int), an unknown id is not rejected here; ParseStats is called with an
-            // empty nickname.
+            // As in Get(int), an unknown id gives an empty nickname and is rejected.
             string nickname = Regex.Match(html, regex).Groups[2].ToString();
+            if (nickname == string.Empty) return null;
             return ParseStats(nickname, id, startDate, endDate, matchFilter, rankingFilter, mapFilter);
         }
 
@@ -124,6 +124,7 @@ namespace HLTVAPI1.Controllers
             string html = HomeController.GetHTML("https://www.hltv.org/stats/players");
             string regex = @"<td class=\""playerCol \"">(.*?)<a href=\""/stats/players/" + id + @"/(.*?)\""";
             string nickname = Regex.Match(html, regex).Groups[2].ToString();
+            if (nickname == string.Empty) return null;
             // Both dates set to "alltime" makes ParseStats and CheckFilters skip the date format
             // check and drop the dates from the summary URL.
             return ParseStats(nickname, id, "alltime", "alltime", "All", "All", "All");
@@ -247,9 +248,9 @@ namespace HLTVAPI1.Controllers
             if (realname != string.Empty)
             {
                 firstname = realname.Split(' ')[0].ToString();
-                // Assumes the real name has at least two space-separated parts; a single-word name
-                // throws IndexOutOfRange here, and a third part is dropped.
-                secondname = realname.Split(' ')[1].ToString();
+                // The words after the first make the second name, which a single-word name leaves
+                // empty.
+                secondname = string.Join(" ", realname.Split(' ').Skip(1));
             }
 
             string flag = string.Empty;
@@ -333,7 +334,8 @@ namespace HLTVAPI1.Controllers
             // The inner XPath starts with "//", so it searches the whole document, not the row;
             // every element of nodes holds the same collection of all breakdown blocks. Index 0
             // and 1 are therefore used as whole-page lists filtered by header text.
-            HtmlNodeCollection[] nodes = (from x in doc.DocumentNode.SelectNodes(".//div[@class='summaryStatBreakdownRow']") select x.SelectNodes("//div[contains(@class, 'summaryStatBreakdown ')]")).ToArray();
+            // A page without breakdown rows gives no lists, so its figures below stay 0.
+            HtmlNodeCollection[] nodes = (from x in doc.DocumentNode.SelectNodes(".//div[@class='summaryStatBreakdownRow']") ?? Enumerable.Empty<HtmlNode>() select x.SelectNodes("//div[contains(@class, 'summaryStatBreakdown ')]")).ToArray();
 
 
             double rating = 0;
@@ -374,7 +376,9 @@ namespace HLTVAPI1.Controllers
 
             //main stat JSON
 
-            link = string.Format("https://www.hltv.org/stats/players/individual/{0}/{1}?startDate={2}&endDate={3}&matchType={4}&maps={5}&rankingFilter={6}", id, nickname, startDate, endDate, matchFilter, mapFilter, rankingFilter);
+            // The individual page takes the same query as the summary page, which leaves out the
+            // dates for all time.
+            link = link.Replace("/stats/players/", "/stats/players/individual/");
 
             html = HomeController.GetHTML(link);
 
@@ -518,8 +522,9 @@ namespace HLTVAPI1.Controllers
 
         private bool CheckFilters(string startDate, string endDate, string matchFilter, string rankingFilter, string mapFilter)
         {
-            // Only the count of dash-separated parts is checked, so "a-b-c" passes; a null date
-            // throws on ToLower rather than returning false.
+            // Only the count of dash-separated parts is checked, so "a-b-c" passes; a missing
+            // date fails the check.
+            if (startDate == null || endDate == null) return false;
             if (!(startDate.ToLower() == "alltime" && endDate.ToLower() == "alltime"))
             {
                 List<string> dates = new List<string>() { startDate, endDate };

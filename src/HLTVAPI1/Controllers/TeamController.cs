@@ -42,12 +42,13 @@ namespace HLTVAPI1.Controllers
             pattern = "<div class=\\\"team-country text-ellipsis\\\"><img (.*?)> (.*?)</div>";
             string country = Regex.Match(html, pattern).Groups[2].ToString();
             pattern = "<a href=\\\"/ranking/teams\\\">#(.*?)</a>";
-            int ranking = Convert.ToInt32(Regex.Match(html, pattern).Groups[1].ToString());
+            // An unranked team's profile shows no world ranking, which leaves 0.
+            int.TryParse(Regex.Match(html, pattern).Groups[1].ToString(), out int ranking);
             pattern = "<b>Weeks in top30 for core</b><span class=\\\"right\\\">(.*?)</span>";
             int weeks = Convert.ToInt32(Regex.Match(html, pattern).Groups[1].ToString());
             pattern = "<b>Average player age</b><span class=\\\"right\\\">(.*?)</span>";
-            // Parsed with the server's current culture, so the decimal separator on the page has
-            // to match it.
+            // Parsed with the request's culture, which Startup sets to the site's en-US, so the
+            // decimal separator on the page matches it.
             double avgAge =  Convert.ToDouble(Regex.Match(html, pattern).Groups[1].ToString());
             pattern = "<a href=\\\"https://twitter.com/(.*?)\\\"";
             // The prefix is always added, so with no link present this holds just the bare site
@@ -120,16 +121,15 @@ namespace HLTVAPI1.Controllers
             int ranking = 0;
             int points = 0;
             int change = 0;
-            // The name is inserted into the pattern unescaped, so regex characters in a team name
-            // change what is matched.
-            pattern = "<div class=\\\"teamLine sectionTeamPlayers \\\"><span class=\\\"name\\\">" + name + "</span>";
+            // The name is escaped, so regex characters in a team name are matched as they are.
+            pattern = "<div class=\\\"teamLine sectionTeamPlayers \\\"><span class=\\\"name\\\">" + Regex.Escape(name) + "</span>";
             // A team missing from the weekly list falls back to the world ranking on its profile
             // page. In that case points and change stay 0.
             if (Regex.IsMatch(html, pattern))
             {
                 HtmlDocument doc = new HtmlDocument();
                 doc.LoadHtml(html);
-                pattern = "<span class=\\\"name\\\">" + name + "</span>";
+                pattern = "<span class=\\\"name\\\">" + Regex.Escape(name) + "</span>";
                 // Takes the first ranked-team child whose markup holds this team's name span.
                 // First() throws if none matches.
                 string team = doc.DocumentNode.SelectNodes("//div[contains(@class, 'ranked-team')]")
@@ -141,8 +141,9 @@ namespace HLTVAPI1.Controllers
                 points = Convert.ToInt32(Regex.Match(team, pattern).Groups[1].ToString());
                 pattern = "<div class=\\\"change(.*?)\\\">(.*?)</div>";
                 // The change cell's class varies with direction, so only the inner text is read.
-                // Convert.ToInt32 accepts a leading sign, as in "+3" or "-2".
-                change = Convert.ToInt32(Regex.Match(team, pattern).Groups[2].ToString());
+                // A leading sign is accepted, as in "+3" or "-2"; the "-" of an unchanged place
+                // leaves 0.
+                int.TryParse(Regex.Match(team, pattern).Groups[2].ToString(), out change);
             }
             else
             {
@@ -150,7 +151,8 @@ namespace HLTVAPI1.Controllers
                 html_path = $"https://www.hltv.org/team/{id}/{name.Replace(" ", "-")}";
                 html = HomeController.GetHTML(html_path);
                 pattern = "<b>World ranking</b><span class=\\\"right\\\"><a href=\\\"/ranking/teams\\\">#(\\d{1,3})</a>";
-                ranking = Convert.ToInt32(Regex.Match(html, pattern).Groups[1].ToString());
+                // An unranked team's profile shows no world ranking, which leaves 0.
+                int.TryParse(Regex.Match(html, pattern).Groups[1].ToString(), out ranking);
             }
             
             return new TeamRanking(id, name, points, ranking, change);

@@ -26,9 +26,11 @@ namespace HLTVAPI1.Models
                     uri = site.TrimEnd('/') + uri.Substring(new Uri(uri).GetLeftPart(UriPartial.Authority).Length);
 
                 var request = (HttpWebRequest)WebRequest.Create(uri); //Создаем запрос
-                var response = (HttpWebResponse)request.GetResponse(); //Получаем ответ
-                var stream = response.GetResponseStream(); //Создаем временный буффер
+                using var response = (HttpWebResponse)request.GetResponse(); //Получаем ответ
+                using var stream = response.GetResponseStream(); //Создаем временный буффер
                 var buf = new Byte[16384]; // Создаем буфер для считывания
+                var decoder = Encoding.Default.GetDecoder();
+                var chars = new char[Encoding.Default.GetMaxCharCount(buf.Length)];
                 int count = 0;
                 var sb = new StringBuilder();
                 do
@@ -36,9 +38,9 @@ namespace HLTVAPI1.Models
                     count = stream.Read(buf, 0, buf.Length);
                     if (count != 0)
                     {
-                        // Each chunk is decoded on its own with the platform default encoding
-                        // before it is appended.
-                        sb.Append(Encoding.Default.GetString(buf, 0, count));
+                        // Each chunk is decoded with the platform default encoding before it is
+                        // appended; the decoder keeps a character split between two chunks whole.
+                        sb.Append(chars, 0, decoder.GetChars(buf, 0, count, chars, 0));
                     }
                 } while (count > 0);
 
