@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Web.Http;
 using HLTVApi.Models;
@@ -54,9 +55,8 @@ namespace HLTVApi.Controllers
 			ids = new List<int>();
 			matchLinks = new List<string>();
 
-			// Unlike the live loop, there is no null check here, so a page without upcoming
-			// matches throws.
-			for (var i = 0; i < upComigMatches.Count; i++)
+			// As in the live loop, a page without upcoming matches adds none.
+			for (var i = 0; upComigMatches != null && i < upComigMatches.Count; i++)
 			{
 				var md = upComigMatches[i];
 
@@ -140,8 +140,8 @@ namespace HLTVApi.Controllers
 				switch (title)
 				{
 					case "Team rating":
-						team1Rating = Convert.ToDouble(data[0]);
-						team2Rating = Convert.ToDouble(data[1]);
+						team1Rating = Convert.ToDouble(data[0], CultureInfo.InvariantCulture);
+						team2Rating = Convert.ToDouble(data[1], CultureInfo.InvariantCulture);
 						break;
 
 					case "First kills":
@@ -182,13 +182,13 @@ namespace HLTVApi.Controllers
 
 					var deaths = Convert.ToInt32(playerRow.SelectSingleNode(".//td[@class='st-deaths']").InnerText);
 
-					var kd = Convert.ToDouble(playerRow.SelectSingleNode(".//td[@class='st-kdratio']").InnerText.Replace("%", ""));
-					var adr = Convert.ToDouble(playerRow.SelectSingleNode(".//td[@class='st-adr']").InnerText);
+					var kd = Convert.ToDouble(playerRow.SelectSingleNode(".//td[@class='st-kdratio']").InnerText.Replace("%", ""), CultureInfo.InvariantCulture);
+					var adr = Convert.ToDouble(playerRow.SelectSingleNode(".//td[@class='st-adr']").InnerText, CultureInfo.InvariantCulture);
 
 					// contains() is used because this cell carries extra classes besides
 					// st-fkdiff.
 					var firstKills = Convert.ToInt32(playerRow.SelectSingleNode(".//td[contains(@class, 'st-fkdiff')]").InnerText);
-					var rating = Convert.ToDouble(playerRow.SelectSingleNode(".//td[@class='st-rating']").InnerText);
+					var rating = Convert.ToDouble(playerRow.SelectSingleNode(".//td[@class='st-rating']").InnerText, CultureInfo.InvariantCulture);
 
 					players.Add(new MatchPlayerStats(name, kills, headshots, assists, assistsFlashCount, deaths, kd, adr, firstKills, rating));
 				}
@@ -223,11 +223,11 @@ namespace HLTVApi.Controllers
 			if (teamsBox != null)
 			{
 				// A team without a link gets -1, which sets it apart from the 0 left when teamsBox
-				// is absent. The team href is "/team/{id}/...", so index 1 after the split is the
+				// is absent. The team href is "/team/{id}/...", so index 2 after the split is the
 				// id.
 				try
 				{
-					ids[0] = Convert.ToInt32(teamsBox.SelectSingleNode(".//div[@class='team1-gradient']").SelectSingleNode(".//a").Attributes["href"].Value.Split("/".ToCharArray())[1]);
+					ids[0] = Convert.ToInt32(teamsBox.SelectSingleNode(".//div[@class='team1-gradient']").SelectSingleNode(".//a").Attributes["href"].Value.Split("/".ToCharArray())[2]);
 				}
 				catch (Exception)
 				{
@@ -236,7 +236,7 @@ namespace HLTVApi.Controllers
 
 				try
 				{
-					ids[1] = Convert.ToInt32(teamsBox.SelectSingleNode(".//div[@class='team2-gradient']").SelectSingleNode(".//a").Attributes["href"].Value.Split("/".ToCharArray())[1]);
+					ids[1] = Convert.ToInt32(teamsBox.SelectSingleNode(".//div[@class='team2-gradient']").SelectSingleNode(".//a").Attributes["href"].Value.Split("/".ToCharArray())[2]);
 				}
 				catch (Exception)
 				{
@@ -284,13 +284,13 @@ namespace HLTVApi.Controllers
 			if (status == MatchStatus.Over)
 			{
 				// The team that has a "won" score is treated as the winner. The other team's score
-				// is read with the same selector.
+				// carries "lost".
 				var teams = teamsBox.SelectNodes(".//team");
 				if (teams[0].SelectSingleNode(".//div[@class='won']") != null)
 				{
 					winner = names[0];
 					var winnerScore = teams[0].SelectSingleNode(".//div[@class='won']").InnerText;
-					var loserScore = teams[1].SelectSingleNode(".//div[@class='won']").InnerText;
+					var loserScore = teams[1].SelectSingleNode(".//div[@class='lost']").InnerText;
 
 					score = winnerScore + "-" + loserScore;
 				}
@@ -298,7 +298,7 @@ namespace HLTVApi.Controllers
 				{
 					winner = names[1];
 					var winnerScore = teams[1].SelectSingleNode(".//div[@class='won']").InnerText;
-					var loserScore = teams[0].SelectSingleNode(".//div[@class='won']").InnerText;
+					var loserScore = teams[0].SelectSingleNode(".//div[@class='lost']").InnerText;
 
 					score = winnerScore + "-" + loserScore;
 				}
@@ -309,9 +309,8 @@ namespace HLTVApi.Controllers
 			if (status == MatchStatus.Over || status == MatchStatus.Upcoming)
 			{
 				var mapDivs = doc.DocumentNode.SelectNodes("//div[contains(@class, 'standard-box veto-box')]");
-				// The check is Count > 2, but element index 4 is read, so three or four veto boxes
-				// throw.
-				if (mapDivs.Count > 2)
+				// The bans are read from the fifth box, so a page with fewer boxes leaves them empty.
+				if (mapDivs.Count > 4)
 				{
 					mapBans = mapDivs.ElementAt(4).InnerText;
 				}
@@ -352,16 +351,15 @@ namespace HLTVApi.Controllers
 			var head2HeadDiv = doc.DocumentNode.SelectSingleNode("//div[contains(@class, 'head-to-head')]");
 			var totalScores = head2HeadDiv.SelectNodes(".//div[contains(@class, 'flexbox-column flexbox-center grow')]");
 
-			// The three totals are team 1 wins, team 2 wins and ties, in page order.
+			// The three totals are team 1 wins, ties and team 2 wins, in page order.
 			var team1Wins = Convert.ToInt32(totalScores[0].SelectSingleNode(".//div[@class='bold']").InnerText);
-			var team2Wins = Convert.ToInt32(totalScores[1].SelectSingleNode(".//div[@class='bold']").InnerText);
-			var ties = Convert.ToInt32(totalScores[2].SelectSingleNode(".//div[@class='bold']").InnerText);
+			var team2Wins = Convert.ToInt32(totalScores[2].SelectSingleNode(".//div[@class='bold']").InnerText);
+			var ties = Convert.ToInt32(totalScores[1].SelectSingleNode(".//div[@class='bold']").InnerText);
 
 			var head2HeadListing = doc.DocumentNode.SelectSingleNode("//div[contains(@class, 'head-to-head-listing')]");
 
-			// This path starts with "//", so it searches the whole document, not only the listing.
-			// The class value contains two trailing spaces.
-			var h2hMatches = head2HeadListing.SelectNodes("//tr[contains(@class, 'row nowrap  ')]");
+			// This path searches only the listing. The class value contains two trailing spaces.
+			var h2hMatches = head2HeadListing.SelectNodes(".//tr[contains(@class, 'row nowrap  ')]");
 
 			var h2hMatchesList = new List<HeadToHeadMatch>();
 
@@ -422,9 +420,8 @@ namespace HLTVApi.Controllers
 
 			// Walks the results pages 100 at a time while the id is not on the page and the first
 			// match id on the page is still more than 100 above it. Result ids are assumed to fall
-			// as the offset grows. If no match link is on the page at all, the parse of an empty
-			// group throws.
-			while (!System.Text.RegularExpressions.Regex.IsMatch(html, pattern) && Convert.ToInt32(System.Text.RegularExpressions.Regex.Match(html, patternTest).Groups[1].ToString()) > id + 100)
+			// as the offset grows. A page with no match link at all ends the walk.
+			while (!System.Text.RegularExpressions.Regex.IsMatch(html, pattern) && int.TryParse(System.Text.RegularExpressions.Regex.Match(html, patternTest).Groups[1].ToString(), out var firstId) && firstId > id + 100)
 			{
 				offset += 100;
 				link = "https://www.hltv.org/results" + "?offset=" + offset;

@@ -1,6 +1,7 @@
 using HLTVApi.Models;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Web;
@@ -127,8 +128,12 @@ namespace HLTVApi.Controllers
             var match = Regex.Match(line, pattern);
             string nickname = match.Groups[2].ToString();
 
-            // No empty-nickname check is made here, so an unmatched id still goes to ParseStats
-            // with an empty nickname.
+            // As in Get(int), an unmatched id gives an empty nickname and null.
+            if (nickname == string.Empty)
+            {
+                return null;
+            }
+
             var player = ParseStats(nickname, id,
                 startDate,
                 endDate,
@@ -155,6 +160,11 @@ namespace HLTVApi.Controllers
 
             var match = Regex.Match(line, pattern);
             string nickname = match.Groups[2].ToString();
+
+            if (nickname == string.Empty)
+            {
+                return null;
+            }
 
             // "alltime" on both dates makes ParseStats use the URL without a date range.
             var player = ParseStats(nickname, id,
@@ -229,7 +239,7 @@ namespace HLTVApi.Controllers
             string name = player.SelectSingleNode(".//td[@class='playerCol ']")
                 .SelectSingleNode(".//a").InnerText;
 
-            double rating = Convert.ToDouble(player.SelectSingleNode(".//td[@class='ratingCol']").InnerText);
+            double rating = Convert.ToDouble(player.SelectSingleNode(".//td[@class='ratingCol']").InnerText, CultureInfo.InvariantCulture);
 
             return new PlayerRanking(id,
                 name,
@@ -278,7 +288,7 @@ namespace HLTVApi.Controllers
             string name = player.SelectSingleNode(".//td[@class='playerCol ']")
                 .SelectSingleNode(".//a").InnerText;
 
-            double rating = Convert.ToDouble(player.SelectSingleNode(".//td[@class='ratingCol']").InnerText);
+            double rating = Convert.ToDouble(player.SelectSingleNode(".//td[@class='ratingCol']").InnerText, CultureInfo.InvariantCulture);
 
             return new PlayerRanking(id,
                 name,
@@ -327,9 +337,9 @@ namespace HLTVApi.Controllers
                 .InnerText.Remove(0, 1);
 
             string firstName = realName.Split(' ')[0].ToString();
-            // The real name needs at least two space-separated parts. A single-word name makes
-            // index 1 throw out of ParsePlayer.
-            string lastName = realName.Split(' ')[1].ToString();
+            // The words after the first make the last name, which a single-word name leaves
+            // empty.
+            string lastName = string.Join(" ", realName.Split(' ').Skip(1));
 
             string nationality = string.Empty;
 
@@ -445,9 +455,10 @@ namespace HLTVApi.Controllers
             HtmlDocument doc = new HtmlDocument();
             doc.LoadHtml(html);
 
+            // A page without breakdown rows gives null, so every figure below stays 0.
             var matchStats = doc.DocumentNode
                 .SelectNodes(".//div[@class='summaryStatBreakdownRow']")
-                .Select(x => x.SelectNodes("//div[contains(@class, 'summaryStatBreakdown ')]"))
+                ?.Select(x => x.SelectNodes("//div[contains(@class, 'summaryStatBreakdown ')]"))
                 .ToArray();
 
             double rating = 0;
@@ -460,7 +471,7 @@ namespace HLTVApi.Controllers
                                 .InnerText.Contains("Rating"))
                                 .First()
                                 .SelectSingleNode(".//div[@class='summaryStatBreakdownDataValue']")
-                                .InnerText
+                                .InnerText, CultureInfo.InvariantCulture
                             );
             }
             catch (Exception)
@@ -476,7 +487,7 @@ namespace HLTVApi.Controllers
                                 .InnerText.Contains("ADR"))
                                 .First()
                                 .SelectSingleNode(".//div[@class='summaryStatBreakdownDataValue']")
-                                .InnerText
+                                .InnerText, CultureInfo.InvariantCulture
                             );
             }
             catch (Exception)
@@ -492,7 +503,8 @@ namespace HLTVApi.Controllers
                                 .InnerText.Contains("KAST"))
                                 .First()
                                         .SelectSingleNode(".//div[@class='summaryStatBreakdownDataValue']")
-                                        .InnerText.Remove(4, 1) // To replace % symbol
+                                        .InnerText.Remove(4, 1), // To replace % symbol
+                                        CultureInfo.InvariantCulture
                                 );
             }
             catch (Exception)
@@ -500,11 +512,9 @@ namespace HLTVApi.Controllers
 
             }
 
-            // Unlike the URL above, this one always carries the date parameters, even when they
-            // are "alltime".
-            url = String.Format("https://www.hltv.org/stats/players/individual/{0}/{1}" +
-                 "?startDate={2}&endDate={3}&matchType={4}&maps={5}&rankingFilter={6}",
-                 id, nickname, startDate, endDate, matchFilter, mapFilter, rankingFilter);
+            // The individual page takes the same query as the URL above, which leaves out the
+            // dates for all time.
+            url = url.Replace("/stats/players/", "/stats/players/individual/");
             html = HomeController.GetHTML(url);
 
             // The page is matched as raw text. Each pattern takes the first span pair that follows
@@ -550,7 +560,7 @@ namespace HLTVApi.Controllers
             double openigKillRatio = 0;
             try
             {
-                openigKillRatio = Convert.ToDouble(Regex.Match(html, pattern).Groups[1].ToString());
+                openigKillRatio = Convert.ToDouble(Regex.Match(html, pattern).Groups[1].ToString(), CultureInfo.InvariantCulture);
             }
             catch (Exception)
             {
@@ -562,7 +572,7 @@ namespace HLTVApi.Controllers
             double openingKillRating = 0;
             try
             {
-                openingKillRating = Convert.ToDouble(Regex.Match(html, pattern).Groups[1].ToString());
+                openingKillRating = Convert.ToDouble(Regex.Match(html, pattern).Groups[1].ToString(), CultureInfo.InvariantCulture);
             }
             catch (Exception)
             {
@@ -658,7 +668,7 @@ namespace HLTVApi.Controllers
 
         /// <summary>
         /// Returns false when a date side fails the shape check or any filter is rejected by its
-        /// matcher. Null arguments throw instead of returning false.
+        /// matcher, and when a date is missing.
         /// </summary>
         private bool CheckFilters(string startDate,
                 string endDate,
@@ -666,6 +676,11 @@ namespace HLTVApi.Controllers
                 string rankingFilter,
                 string mapFilter)
         {
+            if (startDate == null || endDate == null)
+            {
+                return false;
+            }
+
             // The date check is skipped only when both dates are "alltime". If just one is, both
             // must pass it, so "alltime" paired with a real date fails.
             if (!(startDate.ToLower() == "alltime" &&

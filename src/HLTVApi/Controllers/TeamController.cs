@@ -2,6 +2,7 @@ using HLTVApi.Models;
 using HtmlAgilityPack;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -37,11 +38,12 @@ namespace HLTVApi.Controllers
             pattern = "<div class=\\\"team-country text-ellipsis\\\"><img (.*?)> (.*?)</div>";
             string countryName = Regex.Match(html, pattern).Groups[2].ToString();
             pattern = "<a href=\\\"/ranking/teams\\\">#(.*?)</a>";
-            int worldRating = Convert.ToInt32(Regex.Match(html, pattern).Groups[1].ToString());
+            // An unranked team's profile shows no world ranking, which leaves 0.
+            int.TryParse(Regex.Match(html, pattern).Groups[1].ToString(), out int worldRating);
             pattern = "<b>Weeks in top30 for core</b><span class=\\\"right\\\">(.*?)</span>";
             int weeksTop30 = Convert.ToInt32(Regex.Match(html, pattern).Groups[1].ToString());
             pattern = "<b>Average player age</b><span class=\\\"right\\\">(.*?)</span>";
-            double averageAge = Convert.ToDouble(Regex.Match(html, pattern).Groups[1].ToString());
+            double averageAge = Convert.ToDouble(Regex.Match(html, pattern).Groups[1].ToString(), CultureInfo.InvariantCulture);
             pattern = "<a href=\\\"https://twitter.com/(.*?)\\\"";
             // When the page has no link, the result is the bare prefix, not an empty string.
             string twitter = "https://twitter.com/" + Regex.Match(html, pattern).Groups[1].ToString();
@@ -90,9 +92,9 @@ namespace HLTVApi.Controllers
             while (dateTime.DayOfWeek != DayOfWeek.Monday)
                 dateTime = dateTime.AddDays(-1);
 
-            // The month comes from ToString("MMMM") in the current culture, lowercased. The day is
-            // not zero-padded, e.g. .../{year}/{month name}/5.
-            string url = "https://www.hltv.org/ranking/teams/" + dateTime.Year + "/" + dateTime.ToString("MMMM").ToLower() + "/" + dateTime.Day;
+            // The month is the English name from ToString("MMMM"), lowercased. The day is not
+            // zero-padded, e.g. .../{year}/{month name}/5.
+            string url = "https://www.hltv.org/ranking/teams/" + dateTime.Year + "/" + dateTime.ToString("MMMM", CultureInfo.InvariantCulture).ToLower() + "/" + dateTime.Day;
             string pattern = "<div class=\\\"standard-box error-404\\\"><img src=\\\"/img/static/error.png\\\">";
             string html = HomeController.GetHTML(url);
             // If this week's list is not up yet, the page shows the error box. Only one week of
@@ -101,17 +103,17 @@ namespace HLTVApi.Controllers
             {
                 dateTime = dateTime.AddDays(-7);
             }
-            url = "https://www.hltv.org/ranking/teams/" + dateTime.Year + "/" + dateTime.ToString("MMMM").ToLower() + "/" + dateTime.Day;
+            url = "https://www.hltv.org/ranking/teams/" + dateTime.Year + "/" + dateTime.ToString("MMMM", CultureInfo.InvariantCulture).ToLower() + "/" + dateTime.Day;
             html = HomeController.GetHTML(url);
             int worldRanking = 0, points = 0, change = 0;
-            pattern = "<div class=\\\"teamLine sectionTeamPlayers \\\"><span class=\\\"name\\\">" + nameWithSpaces + "</span>";
+            pattern = "<div class=\\\"teamLine sectionTeamPlayers \\\"><span class=\\\"name\\\">" + Regex.Escape(nameWithSpaces) + "</span>";
             // Points and change are only read when the team appears in the weekly list. Otherwise
             // they stay 0.
             if (Regex.IsMatch(html, pattern))
             {
                 HtmlDocument htmlDoc = new HtmlDocument();
                 htmlDoc.LoadHtml(html);
-                pattern = "<span class=\\\"name\\\">" + nameWithSpaces + "</span>";
+                pattern = "<span class=\\\"name\\\">" + Regex.Escape(nameWithSpaces) + "</span>";
                 string line = htmlDoc.DocumentNode.SelectNodes("//div[contains(@class, 'ranked-team')]").Nodes().Where(x => Regex.IsMatch(x.InnerHtml, pattern)).First().InnerHtml;
                 pattern = @"<span class=""position"">#(\d{1,2})</span>";
                 // Positions of one or two digits match, and points of up to three digits.
@@ -120,8 +122,8 @@ namespace HLTVApi.Controllers
                 points = Convert.ToInt32(Regex.Match(line, pattern).Groups[1].ToString());
                 pattern = "<div class=\\\"change(.*?)\\\">(.*?)</div>";
                 // The change text is parsed as a signed integer, so "+3" and "-2" are both
-                // accepted.
-                change = Convert.ToInt32(Regex.Match(line, pattern).Groups[2].ToString());
+                // accepted; the "-" of an unchanged position leaves 0.
+                int.TryParse(Regex.Match(line, pattern).Groups[2].ToString(), out change);
             }
             else
             {
@@ -130,7 +132,8 @@ namespace HLTVApi.Controllers
                 url = String.Format("https://www.hltv.org/team/{0}/{1}", id, nameWithSpaces.Replace(" ", "-"));
                 html = HomeController.GetHTML(url);
                 pattern = @"<b>World ranking</b><span class=\""right\""><a href=\""/ranking/teams\"">#(\d{1,3})</a>";
-                worldRanking = Convert.ToInt32(Regex.Match(html, pattern).Groups[1].ToString());
+                // A profile without a world ranking leaves 0.
+                int.TryParse(Regex.Match(html, pattern).Groups[1].ToString(), out worldRanking);
             }
             TeamRanking teamRanking = new TeamRanking(id, nameWithSpaces, points, worldRanking, change);
             return teamRanking;
@@ -198,7 +201,7 @@ namespace HLTVApi.Controllers
 
             // Matches only a single digit, a dot and two decimals, e.g. 1.05.
             pattern = @"<divclass=\""large-strong\"">(\d\.\d{2})<\/div><divclass=\""small-label-below\"">K\/DRatio<\/div>";
-            double kd = Convert.ToDouble(Regex.Match(html, pattern).Groups[1].ToString());
+            double kd = Convert.ToDouble(Regex.Match(html, pattern).Groups[1].ToString(), CultureInfo.InvariantCulture);
 
             TeamStats teamStats = new TeamStats(mapsPlayed, wins, draws, losses, kills, deaths, roundsPlayed, kd);
             return teamStats;
@@ -224,16 +227,16 @@ namespace HLTVApi.Controllers
             int[] losses = matches.Select(x => Convert.ToInt32(x.Groups[3].ToString())).ToArray();
 
             pattern = @"<span class=\""strong\"">Win rate</span><span class=\""(.*?)\"">(.*?)%</span>";
-            double[] winRate = Regex.Matches(html, pattern).Cast<Match>().Select(x => Convert.ToDouble(x.Groups[2].ToString())).ToArray();
+            double[] winRate = Regex.Matches(html, pattern).Cast<Match>().Select(x => Convert.ToDouble(x.Groups[2].ToString(), CultureInfo.InvariantCulture)).ToArray();
 
             pattern = @"<span class=\""strong\"">Total rounds</span><span>(.*?)</span>";
             int[] totalRounds = Regex.Matches(html, pattern).Cast<Match>().Select(x => Convert.ToInt32(x.Groups[1].ToString())).ToArray();
 
             pattern = @"<span class=\""strong\"">Round win-% after getting first kill</span><span>(.*?)%</span>";
-            double[] winRateAfterFirstKill = Regex.Matches(html, pattern).Cast<Match>().Select(x => Convert.ToDouble(x.Groups[1].ToString())).ToArray();
+            double[] winRateAfterFirstKill = Regex.Matches(html, pattern).Cast<Match>().Select(x => Convert.ToDouble(x.Groups[1].ToString(), CultureInfo.InvariantCulture)).ToArray();
 
             pattern = @"<span class=\""strong\"">Round win-% after receiving first death</span><span>(.*?)%</span>";
-            double[] winRateAfterFirstDeath = Regex.Matches(html, pattern).Cast<Match>().Select(x => Convert.ToDouble(x.Groups[1].ToString())).ToArray();
+            double[] winRateAfterFirstDeath = Regex.Matches(html, pattern).Cast<Match>().Select(x => Convert.ToDouble(x.Groups[1].ToString(), CultureInfo.InvariantCulture)).ToArray();
 
             MapStats[] mapStats = new MapStats[mapNames.Length];
             for (int i = 0; i < mapStats.Length; i++)
