@@ -41,9 +41,9 @@ namespace HLTVAPI1.Controllers
                     Thread.Sleep(3500);
                 // An href of the form "/matches/{id}/{slug}" splits into "", "matches", id, slug,
                 // so index 2 is the numeric id and index 3 is the slug.
-                string[] id = matchDiv.SelectSingleNode(".//a[@class='a-reset']").Attributes["href"].Value.Split('/');
-                matchIds.Add(Convert.ToInt32(id[2]));
-                matchLinks.Add(id[3]);
+                string[] hrefParts = matchDiv.SelectSingleNode(".//a[@class='a-reset']").Attributes["href"].Value.Split('/');
+                matchIds.Add(Convert.ToInt32(hrefParts[2]));
+                matchLinks.Add(hrefParts[3]);
             }
             
             List<Match> returnMatches = new List<Match>();
@@ -68,9 +68,9 @@ namespace HLTVAPI1.Controllers
                 {
                     if (i % 3 == 0)
                         Thread.Sleep(3500);
-                    string[] id = matchDiv.SelectSingleNode(".//a[@class='a-reset']").Attributes["href"].Value.Split('/');
-                    matchIds.Add(Convert.ToInt32(id[2]));
-                    matchLinks.Add(id[3]);
+                    string[] hrefParts = matchDiv.SelectSingleNode(".//a[@class='a-reset']").Attributes["href"].Value.Split('/');
+                    matchIds.Add(Convert.ToInt32(hrefParts[2]));
+                    matchLinks.Add(hrefParts[3]);
                 }
             }
             for (int i = 0; i < matchIds.Count; i++)
@@ -91,8 +91,7 @@ namespace HLTVAPI1.Controllers
         public Match Get(int id)
         {
             string matchLink = GetLink(id);
-            Match match = ParseMatch(matchLink, id);
-            return match;
+            return ParseMatch(matchLink, id);
         }
 
         [Route("api/Match/GetStats/{id:int}")]
@@ -121,8 +120,8 @@ namespace HLTVAPI1.Controllers
 
             HtmlNodeCollection matchTeamStats = doc.DocumentNode.SelectSingleNode("//div[@class='match-info-box-con']")
                 .SelectNodes(".//div[@class='match-info-row']");
-            double statsTeam0 = 0;
-            double statsTeam1 = 0;
+            double ratingTeam0 = 0;
+            double ratingTeam1 = 0;
             int fkTeam0 = 0;
             int fkTeam1 = 0;
             int clutchTeam0 = 0;
@@ -136,8 +135,8 @@ namespace HLTVAPI1.Controllers
                 switch (statName)
                 {
                     case "Team rating":
-                        statsTeam0 = Convert.ToDouble(stat[0]);
-                        statsTeam1 = Convert.ToDouble(stat[1]);
+                        ratingTeam0 = Convert.ToDouble(stat[0]);
+                        ratingTeam1 = Convert.ToDouble(stat[1]);
                         break;
                     case "First kills":
                         fkTeam0 = Convert.ToInt32(stat[0]);
@@ -150,7 +149,7 @@ namespace HLTVAPI1.Controllers
                 }
             }
             HtmlNodeCollection playerStats = doc.DocumentNode.SelectNodes("//table[@class='stats-table']");
-            List<MatchPlayerStats> playerStatsLive = new List<MatchPlayerStats>();
+            List<MatchPlayerStats> playersStats = new List<MatchPlayerStats>();
             foreach (HtmlNode x in playerStats)
             {
                 foreach (HtmlNode y in x.SelectNodes(".//tbody//tr"))
@@ -168,18 +167,18 @@ namespace HLTVAPI1.Controllers
                     int killsHS = Convert.ToInt32(System.Text.RegularExpressions.Regex.Match(kills[1], @"\d+").Value);
                     string[] assists = y.SelectSingleNode(".//td[@class='st-assists']").InnerText.Split(' ');
                     int Assists = Convert.ToInt32(assists[0]);
-                    int assistsHS = Convert.ToInt32(System.Text.RegularExpressions.Regex.Match(assists[1], @"\d+").Value);
+                    int flashAssists = Convert.ToInt32(System.Text.RegularExpressions.Regex.Match(assists[1], @"\d+").Value);
                     int Deaths = Convert.ToInt32(y.SelectSingleNode(".//td[@class='st-deaths']").InnerText);
-                    double KD = Convert.ToDouble(y.SelectSingleNode(".//td[@class='st-kdratio']").InnerText.Replace("%", ""));
+                    double KAST = Convert.ToDouble(y.SelectSingleNode(".//td[@class='st-kdratio']").InnerText.Replace("%", ""));
                     double ADR = Convert.ToDouble(y.SelectSingleNode(".//td[@class='st-adr']").InnerText);
                     int FK = Convert.ToInt32(y.SelectSingleNode(".//td[contains(@class, 'st-fkdiff')]").InnerText);
                     double Rating = Convert.ToDouble(y.SelectSingleNode(".//td[@class='st-rating']").InnerText);
-                    playerStatsLive.Add(new MatchPlayerStats(playerName, Kills, killsHS, Assists, assistsHS, Deaths, KD,
+                    playersStats.Add(new MatchPlayerStats(playerName, Kills, killsHS, Assists, flashAssists, Deaths, KAST,
                         ADR, FK, Rating));
                 }
             }
             
-            return new MatchStats(statsTeam0, statsTeam1, fkTeam0, fkTeam1, clutchTeam0, clutchTeam1, playerStatsLive.ToArray());
+            return new MatchStats(ratingTeam0, ratingTeam1, fkTeam0, fkTeam1, clutchTeam0, clutchTeam1, playersStats.ToArray());
         }
         
         private Match ParseMatch(string matchLink, int id)
@@ -207,7 +206,7 @@ namespace HLTVAPI1.Controllers
                     teamIds[0] = Convert.ToInt32(teamsBoxDiv.SelectSingleNode(".//div[@class='team1-gradient']").SelectSingleNode(".//a")
                         .Attributes["href"].Value.Split('/')[2]);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     teamIds[0] = -1;
                 }
@@ -216,21 +215,19 @@ namespace HLTVAPI1.Controllers
                     teamIds[1] = Convert.ToInt32(teamsBoxDiv.SelectSingleNode(".//div[@class='team2-gradient']").SelectSingleNode(".//a")
                         .Attributes["href"].Value.Split('/')[2]);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     teamIds[1] = -1;
                 }
             }
 
-            string[] teamScore = new string[2];
-
-            //Team1 team 2 logo url
-            string[] teamLogoUrls =  new string[2];
+            //Team1 team 2 country, from the logo's title
+            string[] teamCountries =  new string[2];
             if (teamsBoxDiv != null)
             {
                 string team1LogoTitle = teamsBoxDiv.SelectSingleNode(".//img[@class='team1 ']").Attributes["title"].Value;
                 string team2LogoTitle = teamsBoxDiv.SelectSingleNode(".//img[@class='team2 ']").Attributes["title"].Value;
-                teamLogoUrls = new string[2] {team1LogoTitle, team2LogoTitle};
+                teamCountries = new string[2] {team1LogoTitle, team2LogoTitle};
             }
             
             //upcoming, over, live
@@ -252,7 +249,7 @@ namespace HLTVAPI1.Controllers
             string winningTeam = string.Empty;
 
             string allMapScore = string.Empty;
-            string[] maphalfScore = new string[mapNodes.Count];
+            string[] mapResults = new string[mapNodes.Count];
             if (matchStatus == MatchStatus.Over)
             {
                 HtmlNodeCollection teamScores = teamsBoxDiv.SelectNodes(".//team");
@@ -282,7 +279,7 @@ namespace HLTVAPI1.Controllers
                             .Select(x => x.InnerText).ToArray();
                     // Each map holder is expected to hold at least two team scores, giving a value
                     // such as "16-12".
-                    maphalfScore[i] = $"{mapScore[0]}-{mapScore[1]}";
+                    mapResults[i] = $"{mapScore[0]}-{mapScore[1]}";
                 }
             }
             
@@ -300,13 +297,11 @@ namespace HLTVAPI1.Controllers
             }
 
             //players
-            string[] team1PlayerNames = new string[5];
-            string[] team2PlayerNames = new string[5];
             HtmlNodeCollection teamNodes = doc.DocumentNode.SelectNodes("//div[contains(@class, 'players')]");
             HtmlNode team1Players = teamNodes.ElementAt(0);
             HtmlNode team2Players = teamNodes.ElementAt(1);
-            team1PlayerNames = team1Players.SelectNodes(".//div[@class='text-ellipsis']").Select(x => x.InnerText).ToArray();
-            team2PlayerNames = team2Players.SelectNodes(".//div[@class='text-ellipsis']").Select(x => x.InnerText).ToArray();
+            string[] team1PlayerNames = team1Players.SelectNodes(".//div[@class='text-ellipsis']").Select(x => x.InnerText).ToArray();
+            string[] team2PlayerNames = team2Players.SelectNodes(".//div[@class='text-ellipsis']").Select(x => x.InnerText).ToArray();
             
             //date
             DateTime matchDate = new DateTime(1970, 1, 1);
@@ -329,7 +324,7 @@ namespace HLTVAPI1.Controllers
 
             }
 
-            bool isLive = matchStatus == MatchStatus.Live ? true : false;
+            bool isLive = matchStatus == MatchStatus.Live;
             HtmlNode headToHeadBox = doc.DocumentNode.SelectSingleNode("//div[contains(@class, 'head-to-head')]");
             HtmlNodeCollection w_l_layouts = headToHeadBox.SelectNodes(".//div[contains(@class, 'flexbox-column flexbox-center grow')]");
             // The three head-to-head columns are read in a fixed order: team 1 wins, draws, then
@@ -373,12 +368,9 @@ namespace HLTVAPI1.Controllers
             }
             HeadToHead headToHeadData = new HeadToHead(team1Wins, team2Wins, draws, previousMatches.ToArray());
 
-            Match returnMatch =
-                new Match(teams[0], teams[1], teamIds[0], teamIds[1], teamLogoUrls[0], teamLogoUrls[1], id, matchStatus,
-                    Format, winningTeam, allMapScore, maphalfScore, playedMaps, team1PlayerNames, team2PlayerNames,
+            return new Match(teams[0], teams[1], teamIds[0], teamIds[1], teamCountries[0], teamCountries[1], id, matchStatus,
+                    Format, winningTeam, allMapScore, mapResults, playedMaps, team1PlayerNames, team2PlayerNames,
                     matchDate, streams, isLive, headToHeadData);
-
-            return returnMatch;
         }
 
         /// <summary>
@@ -395,14 +387,14 @@ namespace HLTVAPI1.Controllers
             // The id is fixed in this pattern, so group 1 is only the slug that follows it, for
             // example "/matches/2330000/a-vs-b" gives "a-vs-b".
             string regexPattern = $"<a href=\\\"/matches/{id}/(.*?)\\\" class=\\\"a-reset\\\">";
-            string otherRegex = "<a href=\\\"/matches/(.*?)/(.*?)\\\" class=\\\"a-reset\\\">";
+            string anyMatchPattern = "<a href=\\\"/matches/(.*?)/(.*?)\\\" class=\\\"a-reset\\\">";
             int offset = 0;
             bool matchFound = System.Text.RegularExpressions.Regex.IsMatch(html, regexPattern);
             // The loop keeps fetching older result pages while the first match id on the current
             // page is more than 100 above the requested id; ids on the results page are assumed to
             // fall as the offset grows. If the id is never found, the loop stops once the page's
             // first id drops to id + 100 or below, or at a page past the end with no match link.
-            while (!matchFound && int.TryParse(System.Text.RegularExpressions.Regex.Match(html, otherRegex).Groups[1].ToString(), out int firstId) && firstId > id + 100)
+            while (!matchFound && int.TryParse(System.Text.RegularExpressions.Regex.Match(html, anyMatchPattern).Groups[1].ToString(), out int firstId) && firstId > id + 100)
             {
                 //inc offset by 100
                 offset += 100;
