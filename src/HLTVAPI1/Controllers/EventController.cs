@@ -28,12 +28,12 @@ namespace HLTVAPI1.Controllers
             // SelectSingleNode and SelectNodes return null when nothing matches, so these chained
             // calls require the ongoing-events block and its links to be present. The leading "/"
             // of each href is dropped, as ParseEvent takes "events/{id}/slug".
-            var eventsIDs = rootNode.SelectNodes(".//a[@class='a-reset ongoing-event']").Select(x => x.Attributes["href"].Value.TrimStart('/'));
+            var eventLinks = rootNode.SelectNodes(".//a[@class='a-reset ongoing-event']").Select(x => x.Attributes["href"].Value.TrimStart('/'));
             var answer = new List<HLTVAPI1.Models.Event>() { };
 
-            foreach (var id in eventsIDs)
+            foreach (var eventLink in eventLinks)
             {
-                answer.Add(ParseEvent(id));
+                answer.Add(ParseEvent(eventLink));
             }
 
             return answer.ToArray();
@@ -90,31 +90,30 @@ namespace HLTVAPI1.Controllers
         {
             var link = $"https://www.hltv.org/events";
             var source = HomeController.GetHTML(link);
-            var ans = string.Empty;
-            System.Text.RegularExpressions.Match t = null;
+            System.Text.RegularExpressions.Match match = null;
             var pattern = $"<a href=\\\"/events/{id}/(.*?)\\\" class=\\\"a-reset ongoing-event\\\">";
-            if ((t = Regex.Match(source, pattern)).Value != string.Empty)
-                return $"events/{id}/{t.Groups[1]}";
+            if ((match = Regex.Match(source, pattern)).Value != string.Empty)
+                return $"events/{id}/{match.Groups[1]}";
             pattern = $"<a href=\\\"/events/{id}/(.*?)\\\" class=\\\"a-reset standard-box big-event\\\">";
-            if ((t = Regex.Match(source, pattern)).Value != string.Empty)
-                return $"events/{id}/{t.Groups[1]}";
+            if ((match = Regex.Match(source, pattern)).Value != string.Empty)
+                return $"events/{id}/{match.Groups[1]}";
             pattern = $"<a href=\\\"/events/{id}/(.*?)\\\" class=\\\"a-reset small-event standard-box\\\">";
-            if ((t = Regex.Match(source, pattern)).Value != string.Empty)
-                return $"events/{id}/{t.Groups[1]}";
+            if ((match = Regex.Match(source, pattern)).Value != string.Empty)
+                return $"events/{id}/{match.Groups[1]}";
 
 
             link = $"https://www.hltv.org/events/archive";
             source = HomeController.GetHTML(link);
             pattern = $"<a href=\\\"/events/{id}/(.*?)\\\" class=\\\"a-reset small-event standard-box\\\">";
-            var anotherPattern = "<a href=\\\"/events/(.*?)/(.*?)\\\" class=\\\"a-reset small-event standard-box\\\">";
+            var anyEventPattern = "<a href=\\\"/events/(.*?)/(.*?)\\\" class=\\\"a-reset small-event standard-box\\\">";
             var offset = 0;
             var i = 0;
             // Paging goes on while the id is missing and the first id on the page plus 300 is
             // still above the target. For example, with a first id of 5000 and a target of 4800,
             // 5300 is greater than 4800, so another page is fetched. A page past the end of the
             // archive has no event link, which ends the search.
-            while ((t = Regex.Match(source, pattern)).Value == string.Empty
-                && int.TryParse(Regex.Match(source, anotherPattern).Groups[1].ToString(), out var firstId) && firstId + 300 > id)
+            while ((match = Regex.Match(source, pattern)).Value == string.Empty
+                && int.TryParse(Regex.Match(source, anyEventPattern).Groups[1].ToString(), out var firstId) && firstId + 300 > id)
             {
                 // The archive shows 50 events per page, so the offset steps by 50.
                 offset += 50;
@@ -126,9 +125,9 @@ namespace HLTVAPI1.Controllers
             }
             // An unmatched group yields an empty string, so this is where a failed search becomes
             // null.
-            if (t.Groups[1].ToString() == string.Empty)
+            if (match.Groups[1].ToString() == string.Empty)
                 return null;
-            return $"events/{id}/{t.Groups[1].ToString()}";
+            return $"events/{id}/{match.Groups[1].ToString()}";
         }
 
         /// <summary>
@@ -180,7 +179,7 @@ namespace HLTVAPI1.Controllers
             }
             catch (Exception) { }
 
-            // Participans
+            // Participants
             var teamsAmount = 0;
             rootNode = document.DocumentNode.SelectSingleNode("//td[@class='teamsNumber']");
             if (rootNode != null)
@@ -220,7 +219,7 @@ namespace HLTVAPI1.Controllers
                 }
             }
 
-            //Placemetns
+            //Placements
             rootNode = document.DocumentNode.SelectSingleNode("//div[@class='placements']");
             var placements = new List<int>() { };
             if (rootNode != null)
