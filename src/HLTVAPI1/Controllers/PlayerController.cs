@@ -158,10 +158,9 @@ namespace HLTVAPI1.Controllers
             // Split('/') on "/stats/players/{id}/{nick}" gives an empty first element, so index 3
             // is the id. A row without a playerCol cell or link would throw a null reference here.
             var info = (from x in stats_table.SelectNodes(".//tr") where x.SelectSingleNode(".//td[@class='playerCol ']").SelectSingleNode(".//a").Attributes["href"].Value.Split('/')[3] == id.ToString() select x).ToArray();
-            HtmlNode node = null;
             if (info.Count() == 0) return null;
             // Single throws if the same id appears on more than one row.
-            node = info.Single();
+            HtmlNode node = info.Single();
             string nickname = node.SelectSingleNode(".//td[@class='playerCol ']").SelectSingleNode(".//a").InnerText;
             double rating = Convert.ToDouble(node.SelectSingleNode(".//td[@class='ratingCol']").InnerText);
 
@@ -186,9 +185,8 @@ namespace HLTVAPI1.Controllers
             doc.LoadHtml(html);
             HtmlNode stats_table= doc.DocumentNode.SelectSingleNode("//table[@class='stats-table player-ratings-table']").SelectSingleNode(".//tbody");
             var info = (from x in stats_table.SelectNodes(".//tr") where x.SelectSingleNode(".//td[@class='playerCol ']").SelectSingleNode(".//a").Attributes["href"].Value.Split('/')[3] == id.ToString() select x).ToArray();
-            HtmlNode node = null;
             if (info.Count() == 0) return null;
-            node = info.Single();
+            HtmlNode node = info.Single();
             string nickname = node.SelectSingleNode(".//td[@class='playerCol ']").SelectSingleNode(".//a").InnerText;
             double rating = Convert.ToDouble(node.SelectSingleNode(".//td[@class='ratingCol']").InnerText);
             
@@ -208,14 +206,14 @@ namespace HLTVAPI1.Controllers
             HtmlDocument doc = new HtmlDocument();
             doc.LoadHtml(html);
 
-            string nationality = string.Empty;
+            string team = string.Empty;
             try
             {
                 // Remove(0, 1) drops the leading character of the link text. A missing block
-                // leaves nationality empty.
-                nationality = doc.DocumentNode.SelectSingleNode("//div[@class='playerTeam']").SelectSingleNode(".//a").InnerText.Remove(0, 1);
+                // leaves team empty.
+                team = doc.DocumentNode.SelectSingleNode("//div[@class='playerTeam']").SelectSingleNode(".//a").InnerText.Remove(0, 1);
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
 
@@ -227,7 +225,7 @@ namespace HLTVAPI1.Controllers
                 // leaves age at 0.
                 age = Convert.ToInt32(doc.DocumentNode.SelectSingleNode("//div[@class='playerAge']").SelectSingleNode(".//span[@class='listRight']").InnerText.Remove(2, 6));
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
 
@@ -247,7 +245,7 @@ namespace HLTVAPI1.Controllers
             string secondname = string.Empty;
             if (realname != string.Empty)
             {
-                firstname = realname.Split(' ')[0].ToString();
+                firstname = realname.Split(' ')[0];
                 // The words after the first make the second name, which a single-word name leaves
                 // empty.
                 secondname = string.Join(" ", realname.Split(' ').Skip(1));
@@ -307,14 +305,12 @@ namespace HLTVAPI1.Controllers
             // requests per player.
             PlayerStats stats = ParseStats(nickname, id, "Alltime", "Alltime", "All", "All", "All");
 
-            Player player = new Player(id, nickname, nationality, age, firstname, secondname, flag, twitch, twitter, facebook, stats);
-
-            return player;
+            return new Player(id, nickname, team, age, firstname, secondname, flag, twitch, twitter, facebook, stats);
         }
 
         private PlayerStats ParseStats(string nickname, int id, string startDate, string endDate, string matchFilter, string rankingFilter, string mapFilter)
         {
-            string link = string.Empty;
+            string link;
             if(!CheckFilters(startDate, endDate, matchFilter, rankingFilter, mapFilter)) return null;
             // The date pair is only sent when at least one side is not "alltime"; a mixed pair
             // such as one date and "alltime" is rejected earlier by CheckFilters.
@@ -344,7 +340,7 @@ namespace HLTVAPI1.Controllers
                 rating = Convert.ToDouble((from x in nodes[0] where x.SelectSingleNode(".//div[@class='summaryStatBreakdownSubHeader']").InnerText.Contains("Rating") select x).First()
             .SelectSingleNode(".//div[@class='summaryStatBreakdownDataValue']").InnerText);
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
 
@@ -355,7 +351,7 @@ namespace HLTVAPI1.Controllers
                 adr = Convert.ToDouble((from x in nodes[1] where x.SelectSingleNode(".//div[@class='summaryStatBreakdownSubHeader']").InnerText.Contains("ADR") select x).First()
             .SelectSingleNode(".//div[@class='summaryStatBreakdownDataValue']").InnerText);
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
 
@@ -368,7 +364,7 @@ namespace HLTVAPI1.Controllers
                 kast = Convert.ToDouble((from x in nodes[1] where x.SelectSingleNode(".//div[@class='summaryStatBreakdownSubHeader']").InnerText.Contains("KAST") select x).First()
             .SelectSingleNode(".//div[@class='summaryStatBreakdownDataValue']").InnerText.Remove(4, 1));
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
             
@@ -392,7 +388,7 @@ namespace HLTVAPI1.Controllers
             {
                 kills = Convert.ToInt32(Regex.Match(html, regex).Groups[1].ToString());
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
            
@@ -404,44 +400,43 @@ namespace HLTVAPI1.Controllers
             {
                 deaths = Convert.ToInt32(Regex.Match(html, regex).Groups[1].ToString());
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
            
             
 
-            // This reads the kill-minus-death difference, not a ratio; a value with a leading "+"
-            // parses, a decimal one fails and leaves 0.
+            // A value with a leading "+" parses, a decimal one fails and leaves 0.
             regex = @"K - D diff.</span><span>(.*?)</span>";
-            int kdratio = 0;
+            int kdDiff = 0;
             try
             {
-                kdratio = Convert.ToInt32(Regex.Match(html, regex).Groups[1].ToString());
+                kdDiff = Convert.ToInt32(Regex.Match(html, regex).Groups[1].ToString());
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
             
             
 
             regex = @"<span>Opening kill ratio</span><span>(.*?)</span>";
-            double openingkills = 0;
+            double openingKillRatio = 0;
             try
             {
-                openingkills = Convert.ToDouble(Regex.Match(html, regex).Groups[1].ToString());
+                openingKillRatio = Convert.ToDouble(Regex.Match(html, regex).Groups[1].ToString());
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
             
 
             regex = @"<span>Opening kill rating</span><span>(.*?)</span>";
-            double rockstar = 0;
+            double openingKillRating = 0;
             try
             {
-                rockstar = Convert.ToDouble(Regex.Match(html, regex).Groups[1].ToString());
+                openingKillRating = Convert.ToDouble(Regex.Match(html, regex).Groups[1].ToString());
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
             
@@ -453,7 +448,7 @@ namespace HLTVAPI1.Controllers
             {
                 rounds0k = Convert.ToInt32(Regex.Match(html, regex).Groups[1].ToString());
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
 
@@ -464,7 +459,7 @@ namespace HLTVAPI1.Controllers
             {
                 rounds1k = Convert.ToInt32(Regex.Match(html, regex).Groups[1].ToString());
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
 
@@ -475,7 +470,7 @@ namespace HLTVAPI1.Controllers
             {
                 rounds2k = Convert.ToInt32(Regex.Match(html, regex).Groups[1].ToString());
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
 
@@ -486,7 +481,7 @@ namespace HLTVAPI1.Controllers
             {
                 rounds3k = Convert.ToInt32(Regex.Match(html, regex).Groups[1].ToString());
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
             
@@ -497,7 +492,7 @@ namespace HLTVAPI1.Controllers
             {
                 rounds4k = Convert.ToInt32(Regex.Match(html, regex).Groups[1].ToString());
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
             
@@ -508,15 +503,13 @@ namespace HLTVAPI1.Controllers
             {
                 rounds5k = Convert.ToInt32(Regex.Match(html, regex).Groups[1].ToString());
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
             
 
 
-            PlayerStats stats = new PlayerStats(rating, adr, kast, kills, deaths, kdratio, openingkills, rockstar, rounds0k, rounds1k, rounds2k, rounds3k, rounds4k, rounds5k);
-
-            return stats;
+            return new PlayerStats(rating, adr, kast, kills, deaths, kdDiff, openingKillRatio, openingKillRating, rounds0k, rounds1k, rounds2k, rounds3k, rounds4k, rounds5k);
             
         }
 
@@ -531,8 +524,8 @@ namespace HLTVAPI1.Controllers
 
                 for (int i = 0; i < 2; i++)
                 {
-                    var tmp = dates[i].Split('-');
-                    if (tmp.Length != 3)
+                    var dateParts = dates[i].Split('-');
+                    if (dateParts.Length != 3)
                         return false;
                 }
             }
