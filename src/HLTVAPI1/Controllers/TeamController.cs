@@ -16,8 +16,8 @@ namespace HLTVAPI1.Controllers
         [HttpGet]
         public Team Get(int id)
         {
-            string html = "https://www.hltv.org/stats/teams";
-            html = HomeController.GetHTML(html);
+            string url = "https://www.hltv.org/stats/teams";
+            string html = HomeController.GetHTML(url);
             // The team id sits inside the href of the overview table. Group 2 is the rest of the
             // link, which is the name segment the team pages need.
             string pattern = $"<td class=\\\"teamCol-teams-overview\\\">(.*?)<a href=\\\"/stats/teams/{id}/(.*?)\\\"";
@@ -34,8 +34,8 @@ namespace HLTVAPI1.Controllers
         [QueryOverload]
         public Team Get(int id, string nameLink) 
         {
-            string html = $"https://www.hltv.org/team/{id}/{nameLink}";
-            html = HomeController.GetHTML(html);
+            string url = $"https://www.hltv.org/team/{id}/{nameLink}";
+            string html = HomeController.GetHTML(url);
             string pattern = "<div class=\\\"profile-team-name text-ellipsis\\\">(.*?)</div>";
 
             string name = Regex.Match(html, pattern).Groups[1].ToString();
@@ -92,11 +92,11 @@ namespace HLTVAPI1.Controllers
         [HttpGet]
         public TeamRanking GetRanking(int id) 
         {
-            string html_path = GetNameLink(id);
+            string nameLink = GetNameLink(id);
             
             // GetNameLink returns the path segment as it appears in the link, so "%20" is turned
             // back into a space to match the team name shown in the ranking list.
-            string name = html_path.Replace("%20", " ");
+            string name = nameLink.Replace("%20", " ");
 
             var date = DateTime.Now;
             // Rankings are published per week under the Monday's date, so the current date is
@@ -105,9 +105,9 @@ namespace HLTVAPI1.Controllers
             {
                 date = date.AddDays(-1);
             }
-            string html_rankings = $"https://www.hltv.org/ranking/teams/{date.Year}/{date.ToString("MMMM").ToLower()}/{date.Day}";
+            string url = $"https://www.hltv.org/ranking/teams/{date.Year}/{date.ToString("MMMM").ToLower()}/{date.Day}";
             string pattern = "<div class=\\\"standard-box error-404\\\"><img src=\\\"/img/static/error.png\\\">";
-            string html = HomeController.GetHTML(html_rankings);
+            string html = HomeController.GetHTML(url);
             // The site's error page means this week's ranking is not up yet. The previous Monday
             // is used instead, and only one week back is tried.
             if (Regex.IsMatch(html, pattern))
@@ -116,8 +116,8 @@ namespace HLTVAPI1.Controllers
             }
             // Rebuilt after the possible shift so the URL matches the final date. Example: Monday
             // 4 March 2019 gives ".../2019/march/4".
-            html_rankings = $"https://www.hltv.org/ranking/teams/{date.Year}/{date.ToString("MMMM").ToLower()}/{date.Day}";
-            html = HomeController.GetHTML(html_rankings);
+            url = $"https://www.hltv.org/ranking/teams/{date.Year}/{date.ToString("MMMM").ToLower()}/{date.Day}";
+            html = HomeController.GetHTML(url);
             int ranking = 0;
             int points = 0;
             int change = 0;
@@ -148,8 +148,8 @@ namespace HLTVAPI1.Controllers
             else
             {
                 // The profile URL expects hyphens where the name has spaces.
-                html_path = $"https://www.hltv.org/team/{id}/{name.Replace(" ", "-")}";
-                html = HomeController.GetHTML(html_path);
+                url = $"https://www.hltv.org/team/{id}/{name.Replace(" ", "-")}";
+                html = HomeController.GetHTML(url);
                 pattern = "<b>World ranking</b><span class=\\\"right\\\"><a href=\\\"/ranking/teams\\\">#(\\d{1,3})</a>";
                 // An unranked team's profile shows no world ranking, which leaves 0.
                 int.TryParse(Regex.Match(html, pattern).Groups[1].ToString(), out ranking);
@@ -160,8 +160,8 @@ namespace HLTVAPI1.Controllers
 
         private string GetNameLink(int id) 
         {
-            string html = "https://www.hltv.org/stats/teams";
-            html = HomeController.GetHTML(html);
+            string url = "https://www.hltv.org/stats/teams";
+            string html = HomeController.GetHTML(url);
             string pattern = $"<td class=\\\"teamCol-teams-overview\\\">(.*?)<a href=\\\"/stats/teams/{id}/(.*?)\\\"";
 
             return Regex.Match(html, pattern).Groups[2].ToString();
@@ -169,8 +169,8 @@ namespace HLTVAPI1.Controllers
 
         private Player[] ParseLineup(string nameLink, int id) 
         {
-            string html = $"https://www.hltv.org/team/{id}/{nameLink}";
-            html = HomeController.GetHTML(html);
+            string url = $"https://www.hltv.org/team/{id}/{nameLink}";
+            string html = HomeController.GetHTML(url);
 
             return ParseLineup(html);
         }
@@ -198,8 +198,8 @@ namespace HLTVAPI1.Controllers
 
         private TeamStats ParseTeamStats(string nameLink, int id)
         {
-            string html = $"https://www.hltv.org/stats/teams/{id}/{nameLink}";
-            html = HomeController.GetHTML(html).Replace("\n", "");
+            string url = $"https://www.hltv.org/stats/teams/{id}/{nameLink}";
+            string html = HomeController.GetHTML(url).Replace("\n", "");
             // Removing every whitespace character lets the patterns below ignore the page's
             // formatting, which is why they spell tags as "divclass" and labels as "Mapsplayed".
             // Any new pattern against this string must leave out spaces too.
@@ -243,11 +243,11 @@ namespace HLTVAPI1.Controllers
             pattern = "<span class=\\\"strong\\\">Wins / draws / losses</span><span>(.*?) / (.*?) / (.*?)</span>";
             // The same three-value match supplies wins, draws and losses, so the three arrays
             // always have equal length.
-            IEnumerable<Match> mms = Regex.Matches(html, pattern)
+            IEnumerable<Match> winsDrawsLosses = Regex.Matches(html, pattern)
                 .Cast<Match>();
-            int[] wins = mms.Select(x => Convert.ToInt32(x.Groups[1].ToString())).ToArray();
-            int[] draws = mms.Select(x => Convert.ToInt32(x.Groups[2].ToString())).ToArray();
-            int[] losses = mms.Select(x => Convert.ToInt32(x.Groups[3].ToString())).ToArray();
+            int[] wins = winsDrawsLosses.Select(x => Convert.ToInt32(x.Groups[1].ToString())).ToArray();
+            int[] draws = winsDrawsLosses.Select(x => Convert.ToInt32(x.Groups[2].ToString())).ToArray();
+            int[] losses = winsDrawsLosses.Select(x => Convert.ToInt32(x.Groups[3].ToString())).ToArray();
             pattern = "<span class=\\\"strong\\\">Win rate</span><span class=\\\"(.*?)\\\">(.*?)%</span>";
             double[] winRates = Regex.Matches(html, pattern)
                 .Cast<Match>()
@@ -304,9 +304,9 @@ namespace HLTVAPI1.Controllers
                 // "14/03/19" becomes 14 March 2019.
                 DateTime time = new DateTime(Convert.ToInt32("20" + date[2]), Convert.ToInt32(date[1]), Convert.ToInt32(date[0]));
                 pattern = "<td class=\\\"gtSmartphone-only\\\">(.*?)<span>(.*?)</span></a></td>";
-                string oponnent = Regex.Match(match, pattern).Groups[2].ToString();
+                string opponent = Regex.Match(match, pattern).Groups[2].ToString();
                 pattern = "<td><a(.*?)><img(.*?)>(.*?)</a></td>";
-                string phase = Regex.Match(match, pattern).Groups[3].ToString();
+                string eventName = Regex.Match(match, pattern).Groups[3].ToString();
                 pattern = "<td class=\\\"statsMapPlayed\\\"><span>(.*?)</span></td>";
                 string map = Regex.Match(match, pattern).Groups[1].ToString();
                 pattern = "<span class=\\\"statsDetail\\\">(.*?)</span>";
@@ -316,7 +316,7 @@ namespace HLTVAPI1.Controllers
                 // makes the index throw.
                 char status = Regex.Match(match, pattern).Groups[2].ToString().ToCharArray()[0];
 
-                recentResults[i] = new RecentResult(time, phase, oponnent, map, result, status);
+                recentResults[i] = new RecentResult(time, eventName, opponent, map, result, status);
             }
 
             return recentResults;
