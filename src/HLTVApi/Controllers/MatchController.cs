@@ -27,7 +27,7 @@ namespace HLTVApi.Controllers
 
 			for (var i = 0; liveMatches != null && i < liveMatches.Count; i++)
 			{
-				var md = liveMatches[i];
+				var matchDiv = liveMatches[i];
 
 				// Pauses 3.5 s before every third listing, that is before the 1st, 4th, 7th and so
 				// on. The pause happens while links are collected, before any match page is
@@ -39,9 +39,9 @@ namespace HLTVApi.Controllers
                 				
 				// The href has the form "/matches/{id}/{slug}". Splitting on "/" gives an empty
 				// first part, so index 2 is the id and index 3 is the slug.
-				var x = md.SelectSingleNode(".//a[@class='a-reset']").Attributes["href"].Value.Split("/".ToCharArray());
-				ids.Add(Convert.ToInt32(x[2]));
-				matchLinks.Add(x[3]);
+				var hrefParts = matchDiv.SelectSingleNode(".//a[@class='a-reset']").Attributes["href"].Value.Split('/');
+				ids.Add(Convert.ToInt32(hrefParts[2]));
+				matchLinks.Add(hrefParts[3]);
 			}
 
 			var matches = new List<Match>();
@@ -50,29 +50,29 @@ namespace HLTVApi.Controllers
 				matches.Add(ParseMatch(matchLinks[i], ids[i]));
 			}
 
-			var upComigMatches = doc.DocumentNode.SelectNodes("//div[@class='upcoming-match standard-box']");
+			var upcomingMatches = doc.DocumentNode.SelectNodes("//div[@class='upcoming-match standard-box']");
 
 			ids = new List<int>();
 			matchLinks = new List<string>();
 
 			// As in the live loop, a page without upcoming matches adds none.
-			for (var i = 0; upComigMatches != null && i < upComigMatches.Count; i++)
+			for (var i = 0; upcomingMatches != null && i < upcomingMatches.Count; i++)
 			{
-				var md = upComigMatches[i];
+				var matchDiv = upcomingMatches[i];
 
-				var ph = md.SelectNodes(".//div[@class='line-align']");
+				var teamLines = matchDiv.SelectNodes(".//div[@class='line-align']");
 				// Only listings with exactly two line-align blocks are kept. Other listings are
 				// skipped, but the sleep counter still counts them by position.
-				if (ph != null && ph.Count == 2)
+				if (teamLines != null && teamLines.Count == 2)
 				{
 					if (i % 3 == 0)
 					{
 						System.Threading.Thread.Sleep(3500);
 					}
 
-					var x = md.SelectSingleNode(".//a[@class='a-reset']").Attributes["href"].Value.Split("/".ToCharArray());
-					ids.Add(Convert.ToInt32(x[2]));
-					matchLinks.Add(x[3]);
+					var hrefParts = matchDiv.SelectSingleNode(".//a[@class='a-reset']").Attributes["href"].Value.Split('/');
+					ids.Add(Convert.ToInt32(hrefParts[2]));
+					matchLinks.Add(hrefParts[3]);
 				}
 			}
 
@@ -90,9 +90,7 @@ namespace HLTVApi.Controllers
 		{
 			var matchLink = GetLink(id);
 
-			var match = ParseMatch(matchLink, id);
-
-			return match;
+			return ParseMatch(matchLink, id);
 		}
 
 		[Route("api/Match/GetStats/{id:int}")]
@@ -135,7 +133,7 @@ namespace HLTVApi.Controllers
 
 				// A value such as "1.05:0.98" gives data[0] for team 1 and data[1] for team 2.
 				// Rows with other titles are ignored, and a missing row leaves that stat at 0.
-				var data = matchStat.SelectSingleNode(".//div[@class='right']").InnerText.Split(":".ToCharArray());
+				var data = matchStat.SelectSingleNode(".//div[@class='right']").InnerText.Split(':');
 
 				switch (title)
 				{
@@ -171,18 +169,18 @@ namespace HLTVApi.Controllers
 
 					// The kills cell is "kills (headshots)". The first token is the kill count,
 					// and the digits of the second token are the headshots.
-					var nameCount = playerRow.SelectSingleNode(".//td[@class='st-kills']").InnerText.Split(" ".ToCharArray());
+					var killsHeadshots = playerRow.SelectSingleNode(".//td[@class='st-kills']").InnerText.Split(' ');
 
-					var kills = Convert.ToInt32(nameCount[0]);
-					var headshots = Convert.ToInt32(System.Text.RegularExpressions.Regex.Match(nameCount[1], @"\d+").Value);
+					var kills = Convert.ToInt32(killsHeadshots[0]);
+					var headshots = Convert.ToInt32(System.Text.RegularExpressions.Regex.Match(killsHeadshots[1], @"\d+").Value);
 
-					var assistsFlash = playerRow.SelectSingleNode(".//td[@class='st-assists']").InnerText.Split(" ".ToCharArray());
+					var assistsFlash = playerRow.SelectSingleNode(".//td[@class='st-assists']").InnerText.Split(' ');
 					var assists = Convert.ToInt32(assistsFlash[0]);
 					var assistsFlashCount = Convert.ToInt32(System.Text.RegularExpressions.Regex.Match(assistsFlash[1], @"\d+").Value);
 
 					var deaths = Convert.ToInt32(playerRow.SelectSingleNode(".//td[@class='st-deaths']").InnerText);
 
-					var kd = Convert.ToDouble(playerRow.SelectSingleNode(".//td[@class='st-kdratio']").InnerText.Replace("%", ""), CultureInfo.InvariantCulture);
+					var kast = Convert.ToDouble(playerRow.SelectSingleNode(".//td[@class='st-kdratio']").InnerText.Replace("%", ""), CultureInfo.InvariantCulture);
 					var adr = Convert.ToDouble(playerRow.SelectSingleNode(".//td[@class='st-adr']").InnerText, CultureInfo.InvariantCulture);
 
 					// contains() is used because this cell carries extra classes besides
@@ -190,7 +188,7 @@ namespace HLTVApi.Controllers
 					var firstKills = Convert.ToInt32(playerRow.SelectSingleNode(".//td[contains(@class, 'st-fkdiff')]").InnerText);
 					var rating = Convert.ToDouble(playerRow.SelectSingleNode(".//td[@class='st-rating']").InnerText, CultureInfo.InvariantCulture);
 
-					players.Add(new MatchPlayerStats(name, kills, headshots, assists, assistsFlashCount, deaths, kd, adr, firstKills, rating));
+					players.Add(new MatchPlayerStats(name, kills, headshots, assists, assistsFlashCount, deaths, kast, adr, firstKills, rating));
 				}
 			}
 
@@ -227,7 +225,7 @@ namespace HLTVApi.Controllers
 				// id.
 				try
 				{
-					ids[0] = Convert.ToInt32(teamsBox.SelectSingleNode(".//div[@class='team1-gradient']").SelectSingleNode(".//a").Attributes["href"].Value.Split("/".ToCharArray())[2]);
+					ids[0] = Convert.ToInt32(teamsBox.SelectSingleNode(".//div[@class='team1-gradient']").SelectSingleNode(".//a").Attributes["href"].Value.Split('/')[2]);
 				}
 				catch (Exception)
 				{
@@ -236,7 +234,7 @@ namespace HLTVApi.Controllers
 
 				try
 				{
-					ids[1] = Convert.ToInt32(teamsBox.SelectSingleNode(".//div[@class='team2-gradient']").SelectSingleNode(".//a").Attributes["href"].Value.Split("/".ToCharArray())[2]);
+					ids[1] = Convert.ToInt32(teamsBox.SelectSingleNode(".//div[@class='team2-gradient']").SelectSingleNode(".//a").Attributes["href"].Value.Split('/')[2]);
 				}
 				catch (Exception)
 				{
@@ -244,26 +242,26 @@ namespace HLTVApi.Controllers
 				}
 			}
 
-			var codenames = new string[2];
+			var countries = new string[2];
 			if (teamsBox != null)
 			{
-				var nameOne = teamsBox.SelectSingleNode(".//img[@class='team1 ']").Attributes["title"].Value;
-				var nameTwo = teamsBox.SelectSingleNode(".//img[@class='team2 ']").Attributes["title"].Value;
+				var countryOne = teamsBox.SelectSingleNode(".//img[@class='team1 ']").Attributes["title"].Value;
+				var countryTwo = teamsBox.SelectSingleNode(".//img[@class='team2 ']").Attributes["title"].Value;
 
-				codenames = new string[] { nameOne, nameTwo };
+				countries = new string[] { countryOne, countryTwo };
 			}
 
 			var status = string.Empty;
 
 			if (teamsBox != null)
 			{
-				var matchOver = teamsBox.SelectSingleNode(".//div[contains(@class, 'countdown')]");
+				var countdown = teamsBox.SelectSingleNode(".//div[contains(@class, 'countdown')]");
 
-				if (matchOver.InnerText == "LIVE")
+				if (countdown.InnerText == "LIVE")
 				{
 					status = MatchStatus.Live;
 				}
-				else if (matchOver.InnerText == "Match over")
+				else if (countdown.InnerText == "Match over")
 				{
 					status = MatchStatus.Over;
 				}
@@ -276,7 +274,7 @@ namespace HLTVApi.Controllers
 			var maps = doc.DocumentNode.SelectNodes("//div[@class='mapholder']");
 
 			// The format is counted from the map slots, so three mapholders give "BO3".
-			var type = "BO" + maps.Count;
+			var format = "BO" + maps.Count;
 
 			var winner = string.Empty;
 			var score = string.Empty;
@@ -316,17 +314,14 @@ namespace HLTVApi.Controllers
 				}
 			}
 
-			string[] team1Players = new string[5];
-			string[] team2Players = new string[5];
-
 			var matchPlayersBox = doc.DocumentNode.SelectNodes(".//div[contains(@class, 'players')]");
 			// The first two "players" blocks are taken as the team 1 and team 2 lineups, in page
 			// order.
 			var team1Lineup = matchPlayersBox.ElementAt(0);
 			var team2Lineup = matchPlayersBox.ElementAt(1);
 
-			team1Players = team1Lineup.SelectNodes(".//div[@class='text-ellipsis']").Select(x => x.InnerText).ToArray();
-			team2Players = team2Lineup.SelectNodes(".//div[@class='text-ellipsis']").Select(x => x.InnerText).ToArray();
+			string[] team1Players = team1Lineup.SelectNodes(".//div[@class='text-ellipsis']").Select(x => x.InnerText).ToArray();
+			string[] team2Players = team2Lineup.SelectNodes(".//div[@class='text-ellipsis']").Select(x => x.InnerText).ToArray();
 
 			var timestampMatch = new DateTime(1970, 1, 1);
 			if (teamsBox != null)
@@ -380,30 +375,30 @@ namespace HLTVApi.Controllers
 
 					var resultFinal = resultSplit[0] + "-" + resultSplit[1];
 
-					var winner1 = string.Empty;
+					var rowWinner = string.Empty;
 					// Equal scores count as a draw. Otherwise the higher left-hand score is
 					// credited to names[0], so this assumes the page lists the current team 1
 					// first.
 					if (resultSplit[0] == resultSplit[1])
 					{
-						winner1 = "Draw";
+						rowWinner = "Draw";
 					}
 					else if (Convert.ToInt32(resultSplit[0]) > Convert.ToInt32(resultSplit[1]))
 					{
-						winner1 = names[0];
+						rowWinner = names[0];
 					}
 					else
 					{
-						winner1 = names[1];
+						rowWinner = names[1];
 					}
 
-					h2hMatchesList.Add(new HeadToHeadMatch(datetime, winner1, tournament, map, resultFinal));
+					h2hMatchesList.Add(new HeadToHeadMatch(datetime, rowWinner, tournament, map, resultFinal));
 				}
 			}
 
 			var h2hFinal = new HeadToHead(team1Wins, team2Wins, ties, h2hMatchesList.ToArray());
 
-			return new Match(names[0], names[1], ids[0], ids[1], codenames[0], codenames[1], id, status, type, winner, score, mapBans, team1Players, team2Players, timestampMatch, liveStreamLinks, isLive, h2hFinal);
+			return new Match(names[0], names[1], ids[0], ids[1], countries[0], countries[1], id, status, format, winner, score, mapBans, team1Players, team2Players, timestampMatch, liveStreamLinks, isLive, h2hFinal);
 		}
 
 		private string GetLink(int id)
@@ -414,14 +409,14 @@ namespace HLTVApi.Controllers
 
 			var linkPart = string.Empty;
 			var pattern = "<a href=\\\"/matches/" + id + "/(.*?)\\\" class=\\\"a-reset\\\">";
-			var patternTest = "<a href=\\\"/matches/(.*?)/(.*?)\\\" class=\\\"a-reset\\\">";
+			var anyMatchPattern = "<a href=\\\"/matches/(.*?)/(.*?)\\\" class=\\\"a-reset\\\">";
 
 			var offset = 0;
 
 			// Walks the results pages 100 at a time while the id is not on the page and the first
 			// match id on the page is still more than 100 above it. Result ids are assumed to fall
 			// as the offset grows. A page with no match link at all ends the walk.
-			while (!System.Text.RegularExpressions.Regex.IsMatch(html, pattern) && int.TryParse(System.Text.RegularExpressions.Regex.Match(html, patternTest).Groups[1].ToString(), out var firstId) && firstId > id + 100)
+			while (!System.Text.RegularExpressions.Regex.IsMatch(html, pattern) && int.TryParse(System.Text.RegularExpressions.Regex.Match(html, anyMatchPattern).Groups[1].ToString(), out var firstId) && firstId > id + 100)
 			{
 				offset += 100;
 				link = "https://www.hltv.org/results" + "?offset=" + offset;
