@@ -16,12 +16,11 @@ namespace HLTVApi.Controllers
         [HttpGet]
         public Player[] Get()
         {
-            string line = string.Empty;
-            line = HomeController.GetHTML("https://www.hltv.org/stats/players");
+            string html = HomeController.GetHTML("https://www.hltv.org/stats/players");
 
             string pattern = "<td class=\\\"playerCol \\\">(.*?)<a href=\\\"/stats/players/(.*?)/(.*?)\\\"";
 
-            var matchedIds = Regex.Matches(line, pattern);
+            var matchedIds = Regex.Matches(html, pattern);
 
             var players = new List<Player>();
 
@@ -55,14 +54,13 @@ namespace HLTVApi.Controllers
                 return null;
             }
 
-            string line = string.Empty;
-            line = HomeController.GetHTML("https://www.hltv.org/stats/players");
+            string html = HomeController.GetHTML("https://www.hltv.org/stats/players");
 
             // The route constraint makes id an int, so only digits are inserted into the pattern.
             // Only the first matching row is used.
             string pattern = "<td class=\\\"playerCol \\\">(.*?)<a href=\\\"/stats/players/" + id + "/(.*?)\\\"";
 
-            var match = Regex.Match(line, pattern);
+            var match = Regex.Match(html, pattern);
             // On a failed match, Groups[2] gives an empty string rather than null, so the check
             // below catches it.
             string nickname = match.Groups[2].ToString();
@@ -85,14 +83,13 @@ namespace HLTVApi.Controllers
                 return null;
             }
 
-            string line = string.Empty;
-            line = HomeController.GetHTML("https://www.hltv.org/stats/players");
+            string html = HomeController.GetHTML("https://www.hltv.org/stats/players");
 
             // The {name:alpha} route constraint allows only letters, so no regex metacharacters
             // reach this pattern. With IgnoreCase, "ABC" matches a link ending "/abc".
             string pattern = "<td class=\\\"playerCol \\\">(.*?)<a href=\\\"/stats/players/(.*?)/"+ name + "\\\"";
 
-            var match = Regex.Match(line, pattern, RegexOptions.IgnoreCase);
+            var match = Regex.Match(html, pattern, RegexOptions.IgnoreCase);
             string id = match.Groups[2].ToString();
        
 
@@ -120,12 +117,11 @@ namespace HLTVApi.Controllers
                 return null;
             }
 
-            string line = string.Empty;
-            line = HomeController.GetHTML("https://www.hltv.org/stats/players");
+            string html = HomeController.GetHTML("https://www.hltv.org/stats/players");
 
             string pattern = "<td class=\\\"playerCol \\\">(.*?)<a href=\\\"/stats/players/" + id + "/(.*?)\\\"";
 
-            var match = Regex.Match(line, pattern);
+            var match = Regex.Match(html, pattern);
             string nickname = match.Groups[2].ToString();
 
             // As in Get(int), an unmatched id gives an empty nickname and null.
@@ -134,14 +130,12 @@ namespace HLTVApi.Controllers
                 return null;
             }
 
-            var player = ParseStats(nickname, id,
+            return ParseStats(nickname, id,
                 startDate,
                 endDate,
                 matchFilter,
                 rankingFilter,
                 mapFilter);
-
-            return player;
         }
 
         [Route("api/Player/GetStats/{id:int}")]
@@ -153,12 +147,11 @@ namespace HLTVApi.Controllers
                 return null;
             }
 
-            string line = string.Empty;
-            line = HomeController.GetHTML("https://www.hltv.org/stats/players");
+            string html = HomeController.GetHTML("https://www.hltv.org/stats/players");
 
             string pattern = "<td class=\\\"playerCol \\\">(.*?)<a href=\\\"/stats/players/" + id + "/(.*?)\\\"";
 
-            var match = Regex.Match(line, pattern);
+            var match = Regex.Match(html, pattern);
             string nickname = match.Groups[2].ToString();
 
             if (nickname == string.Empty)
@@ -167,14 +160,12 @@ namespace HLTVApi.Controllers
             }
 
             // "alltime" on both dates makes ParseStats use the URL without a date range.
-            var player = ParseStats(nickname, id,
+            return ParseStats(nickname, id,
                 "alltime",
                 "alltime",
                 "All",
                 "All",
                 "All");
-
-            return player;
         }
 
 
@@ -336,7 +327,7 @@ namespace HLTVApi.Controllers
             string realName = doc.DocumentNode.SelectSingleNode("//div[@class='playerRealname']")
                 .InnerText.Remove(0, 1);
 
-            string firstName = realName.Split(' ')[0].ToString();
+            string firstName = realName.Split(' ')[0];
             // The words after the first make the last name, which a single-word name leaves
             // empty.
             string lastName = string.Join(" ", realName.Split(' ').Skip(1));
@@ -396,7 +387,7 @@ namespace HLTVApi.Controllers
                 "All",
                 "All");
 
-            Player player = new Player(id,
+            return new Player(id,
                 nickname,
                 team,
                 age,
@@ -408,8 +399,6 @@ namespace HLTVApi.Controllers
                 facebook,
                 stats
                 );
-
-            return player;
         }
 
         /// <summary>
@@ -557,10 +546,10 @@ namespace HLTVApi.Controllers
             }
 
             pattern = "<span>Opening kill ratio</span><span>(.*?)</span>";
-            double openigKillRatio = 0;
+            double openingKillRatio = 0;
             try
             {
-                openigKillRatio = Convert.ToDouble(Regex.Match(html, pattern).Groups[1].ToString(), CultureInfo.InvariantCulture);
+                openingKillRatio = Convert.ToDouble(Regex.Match(html, pattern).Groups[1].ToString(), CultureInfo.InvariantCulture);
             }
             catch (Exception)
             {
@@ -646,14 +635,14 @@ namespace HLTVApi.Controllers
 
             }
 
-            PlayerStats stats = new PlayerStats(
+            return new PlayerStats(
                 rating,
                 adr,
                 kast,
                 kills,
                 deaths,
                 kdDiff,
-                openigKillRatio,
+                openingKillRatio,
                 openingKillRating,
                 zeroKillRounds,
                 oneKillRounds,
@@ -662,8 +651,6 @@ namespace HLTVApi.Controllers
                 fourKillRounds,
                 fiveKillRounds
                 );
-
-            return stats;
         }
 
         /// <summary>
@@ -689,11 +676,11 @@ namespace HLTVApi.Controllers
                 var dates = new List<string>() { startDate, endDate };
                 for (int i = 0; i < 2; i++)
                 {
-                    var dateList = dates[i].Split('-');
+                    var dateParts = dates[i].Split('-');
                     // This checks only that the value has three '-' separated parts, such as
                     // yyyy-mm-dd. The parts themselves are not validated as numbers or a real
                     // date.
-                    if (dateList.Length != 3)
+                    if (dateParts.Length != 3)
                     {
                         return false;
                     }
