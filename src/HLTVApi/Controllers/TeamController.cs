@@ -39,7 +39,7 @@ namespace HLTVApi.Controllers
             string countryName = Regex.Match(html, pattern).Groups[2].ToString();
             pattern = "<a href=\\\"/ranking/teams\\\">#(.*?)</a>";
             // An unranked team's profile shows no world ranking, which leaves 0.
-            int.TryParse(Regex.Match(html, pattern).Groups[1].ToString(), out int worldRating);
+            int.TryParse(Regex.Match(html, pattern).Groups[1].ToString(), out int worldRanking);
             pattern = "<b>Weeks in top30 for core</b><span class=\\\"right\\\">(.*?)</span>";
             int weeksTop30 = Convert.ToInt32(Regex.Match(html, pattern).Groups[1].ToString());
             pattern = "<b>Average player age</b><span class=\\\"right\\\">(.*?)</span>";
@@ -57,8 +57,7 @@ namespace HLTVApi.Controllers
             TeamStats stats = ParseTeamStats(nameLink, id);
             MapStats[] mapsStats = ParseMapsStats(nameLink, id);
             RecentResult[] recentResults = ParseRecentResults(nameLink, id);
-            Team team = new Team(name, countryName, worldRating, weeksTop30, averageAge, twitter, facebook, trophies, lineup, stats, mapsStats, recentResults);
-            return team;
+            return new Team(name, countryName, worldRanking, weeksTop30, averageAge, twitter, facebook, trophies, lineup, stats, mapsStats, recentResults);
         }
 
         /// <summary>
@@ -74,8 +73,7 @@ namespace HLTVApi.Controllers
             MapStats[] mapsStats = ParseMapsStats(nameLink, id);
             RecentResult[] recentResults = ParseRecentResults(nameLink, id);
 
-            TeamStatistics teamStatistics = new TeamStatistics(lineup, stats, mapsStats, recentResults);
-            return teamStatistics;
+            return new TeamStatistics(lineup, stats, mapsStats, recentResults);
         }
 
         /// <summary>
@@ -135,8 +133,7 @@ namespace HLTVApi.Controllers
                 // A profile without a world ranking leaves 0.
                 int.TryParse(Regex.Match(html, pattern).Groups[1].ToString(), out worldRanking);
             }
-            TeamRanking teamRanking = new TeamRanking(id, nameWithSpaces, points, worldRanking, change);
-            return teamRanking;
+            return new TeamRanking(id, nameWithSpaces, points, worldRanking, change);
         }
 
         /// <summary>
@@ -185,10 +182,10 @@ namespace HLTVApi.Controllers
             int mapsPlayed = Convert.ToInt32(Regex.Match(html, pattern).Groups[1].ToString());
 
             pattern = @"<divclass=\""large-strong\"">(\d{0,5})/(\d{0,5})/(\d{0,5})</div><divclass=\""small-label-below\"">Wins/draws/losses</div>";
-            Match matches = Regex.Match(html, pattern);
-            int wins = Convert.ToInt32(matches.Groups[1].ToString());
-            int draws = Convert.ToInt32(matches.Groups[2].ToString());
-            int losses = Convert.ToInt32(matches.Groups[3].ToString());
+            Match match = Regex.Match(html, pattern);
+            int wins = Convert.ToInt32(match.Groups[1].ToString());
+            int draws = Convert.ToInt32(match.Groups[2].ToString());
+            int losses = Convert.ToInt32(match.Groups[3].ToString());
 
             pattern = @"<divclass=\""large-strong\"">(\d{0,8})</div><divclass=\""small-label-below\"">Totalkills</div>";
             int kills = Convert.ToInt32(Regex.Match(html, pattern).Groups[1].ToString());
@@ -203,8 +200,7 @@ namespace HLTVApi.Controllers
             pattern = @"<divclass=\""large-strong\"">(\d\.\d{2})<\/div><divclass=\""small-label-below\"">K\/DRatio<\/div>";
             double kd = Convert.ToDouble(Regex.Match(html, pattern).Groups[1].ToString(), CultureInfo.InvariantCulture);
 
-            TeamStats teamStats = new TeamStats(mapsPlayed, wins, draws, losses, kills, deaths, roundsPlayed, kd);
-            return teamStats;
+            return new TeamStats(mapsPlayed, wins, draws, losses, kills, deaths, roundsPlayed, kd);
         }
 
         /// <summary>
@@ -263,10 +259,10 @@ namespace HLTVApi.Controllers
             {
                 string line = recentResultsTable.ElementAt(i).InnerHtml;
                 string pattern = "<td class=\\\"time\\\"><a(.*?)>(.*?)</a></td>";
-                string[] arr = Regex.Match(line, pattern).Groups[2].ToString().Split('/');
+                string[] dateParts = Regex.Match(line, pattern).Groups[2].ToString().Split('/');
                 // The date cell reads day/month/two-digit year. The year is prefixed with "20", so
                 // yy becomes 20yy.
-                var time = new DateTime(Convert.ToInt32("20" + arr[2]), Convert.ToInt32(arr[1]), Convert.ToInt32(arr[0]));
+                var time = new DateTime(Convert.ToInt32("20" + dateParts[2]), Convert.ToInt32(dateParts[1]), Convert.ToInt32(dateParts[0]));
 
                 pattern = "<td class=\\\"gtSmartphone-only\\\">(.*?)<span>(.*?)</span></a></td>";
                 string opponentName = Regex.Match(line, pattern).Groups[2].ToString();
